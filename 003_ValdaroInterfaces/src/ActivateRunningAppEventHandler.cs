@@ -1,0 +1,7 @@
+namespace Valdaro.Interfaces
+{
+	/// <summary>
+	/// Raised when another launch asks the running instance to come forward.
+	/// </summary>
+	public delegate void ActivateRunningAppEventHandler();
+}

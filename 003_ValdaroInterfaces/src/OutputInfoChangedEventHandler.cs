@@ -1,0 +1,7 @@
+namespace Valdaro.Interfaces
+{
+	/// <summary>
+	/// Names which output device changed.
+	/// </summary>
+	public delegate void OutputInfoChangedEventHandler(OutputDeviceType dev);
+}
