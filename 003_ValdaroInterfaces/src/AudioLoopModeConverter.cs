@@ -11,9 +11,9 @@ namespace Valdaro.Interfaces
 		{
 			switch (mode)
 			{
-				case AudioLoopModeDTO.alLoopOff:		return AudioLoopMode.LoopOff;
-				case AudioLoopModeDTO.alLoopOn:		return AudioLoopMode.LoopOn;
-				case AudioLoopModeDTO.alLoopAll:		return AudioLoopMode.LoopAll;
+				case AudioLoopModeDTO.NoLoop:		return AudioLoopMode.LoopOff;
+				case AudioLoopModeDTO.LoopCurrent:		return AudioLoopMode.LoopOn;
+				case AudioLoopModeDTO.LoopAll:		return AudioLoopMode.LoopAll;
 			}
 			return AudioLoopMode.LoopOff;
 		}
@@ -25,11 +25,11 @@ namespace Valdaro.Interfaces
 		{
 			switch (mode)
 			{
-				case AudioLoopMode.LoopOff:	return AudioLoopModeDTO.alLoopOff;
-				case AudioLoopMode.LoopOn:		return AudioLoopModeDTO.alLoopOn;
-				case AudioLoopMode.LoopAll:	return AudioLoopModeDTO.alLoopAll;
+				case AudioLoopMode.LoopOff:	return AudioLoopModeDTO.NoLoop;
+				case AudioLoopMode.LoopOn:		return AudioLoopModeDTO.LoopCurrent;
+				case AudioLoopMode.LoopAll:	return AudioLoopModeDTO.LoopAll;
 			}
-			return AudioLoopModeDTO.alLoopOff;
+			return AudioLoopModeDTO.NoLoop;
 		}
 	}
 }

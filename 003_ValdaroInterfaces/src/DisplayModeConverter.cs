@@ -19,9 +19,9 @@ namespace Valdaro.Interfaces
 		{
 			switch (mode)
 			{
-				case DisplayModeDTO.dmPrep:	return DisplayMode.Prep;				
-				case DisplayModeDTO.dmDual: return DisplayMode.DualScreen;
-				case DisplayModeDTO.dmFull: return DisplayMode.FullScreen;
+				case DisplayModeDTO.Prep:	return DisplayMode.Prep;				
+				case DisplayModeDTO.DualDisplay: return DisplayMode.DualScreen;
+				case DisplayModeDTO.Solo: return DisplayMode.FullScreen;
 			}
 			return DisplayMode.Prep;
 		}
@@ -33,11 +33,11 @@ namespace Valdaro.Interfaces
 		{
 			switch (mode)
 			{
-				case DisplayMode.Prep:			return DisplayModeDTO.dmPrep;
-				case DisplayMode.DualScreen: return DisplayModeDTO.dmDual;
-				case DisplayMode.FullScreen: return DisplayModeDTO.dmFull;
+				case DisplayMode.Prep:			return DisplayModeDTO.Prep;
+				case DisplayMode.DualScreen: return DisplayModeDTO.DualDisplay;
+				case DisplayMode.FullScreen: return DisplayModeDTO.Solo;
 			}
-			return DisplayModeDTO.dmPrep;
+			return DisplayModeDTO.Prep;
 		}
 	}
 }
