@@ -20,7 +20,7 @@ namespace Valdaro
                 // Main window resources are Image elements, not ImageSources, so the icon's Source
                 // is what gets returned.
                 case CueType.Image: img = Application.Current.MainWindow.Resources["microImage"] as System.Windows.Controls.Image; break;
-                case CueType.Video: img = Application.Current.MainWindow.Resources["microVideo"] as System.Windows.Controls.Image; break;
+                case CueType.Movie: img = Application.Current.MainWindow.Resources["microVideo"] as System.Windows.Controls.Image; break;
                 case CueType.URL: img = Application.Current.MainWindow.Resources["microURL"] as System.Windows.Controls.Image; break;
             }
             if (img != null)

@@ -212,7 +212,7 @@ namespace Valdaro
                         if (!LoopAutoReset)
                                 loopTimer.Stop();
 
-                        ClientMove(CueMoveDirection.Next, false, true, false, true);
+                        ClientMove(CueMoveDirection.Advance, false, true, false, true);
                 }
 
                 // Determine whether we need to start the timer ticking, and if so, what mode it should be in. We need to determine whether the
@@ -236,7 +236,7 @@ namespace Valdaro
 
                 internal void ClientMove(uint direction)
                 {
-                        ClientMove(direction > 0 ? CueMoveDirection.Next : CueMoveDirection.Prev, true, LoopMode, true, LoopMode);
+                        ClientMove(direction > 0 ? CueMoveDirection.Advance : CueMoveDirection.Prev, true, LoopMode, true, LoopMode);
                 }
 
                 internal void ClientMoveIfLooping(uint direction)
@@ -816,7 +816,7 @@ namespace Valdaro
                 {
                         ListViewItem lvi = e.OriginalSource as ListViewItem;
                         ICue rightClicked;
-                        if ((lvi != null) && (((rightClicked = lvi.Content as ICue) != null)) && (rightClicked.CueType != CueType.WebCue))
+                        if ((lvi != null) && (((rightClicked = lvi.Content as ICue) != null)) && (rightClicked.CueType != CueType.URL))
                         {
                                 // Show the file dialog
                                 SaveFileDialog dlg = new SaveFileDialog();
@@ -846,7 +846,7 @@ namespace Valdaro
                 {
                         ListViewItem lvi = e.OriginalSource as ListViewItem;
                         ICue rightClicked;
-                        if ((lvi != null) && (((rightClicked = lvi.Content as ICue) != null)) && (rightClicked.CueType != CueType.WebCue))
+                        if ((lvi != null) && (((rightClicked = lvi.Content as ICue) != null)) && (rightClicked.CueType != CueType.URL))
                         {
                                 // Enable if we're editing the current cuelist.
                                 e.CanExecute = !MainWindow.IsViewer;
@@ -863,7 +863,7 @@ namespace Valdaro
                         if (affectedCue == null)
                                 affectedCue = this.SelectedItem as ICue;
 
-                        if ((affectedCue != null) && (affectedCue.CueType == CueType.MovieCue))
+                        if ((affectedCue != null) && (affectedCue.CueType == CueType.Movie))
                                 return affectedCue;
                         else
                                 return null;
@@ -924,7 +924,7 @@ namespace Valdaro
                 private void EditURLExecuted(object target, ExecutedRoutedEventArgs e)
                 {
                         ICue theCue = e.Parameter as ICue;
-                        if ((theCue != null) && (theCue.CueType == CueType.WebCue))
+                        if ((theCue != null) && (theCue.CueType == CueType.URL))
                         {
                                 InputCover cover = (System.Windows.Application.Current.MainWindow as Window1).InputCover;
                                 cover.InputCoverEvent += cover_EditedURLInput;
@@ -999,7 +999,7 @@ namespace Valdaro
                 private void EditURLCanExecute(object sender, CanExecuteRoutedEventArgs e)
                 {
                         ICue theCue = e.Parameter as ICue;
-                        e.CanExecute = !MainWindow.IsViewer && (theCue != null) && (theCue.CueType == CueType.WebCue);
+                        e.CanExecute = !MainWindow.IsViewer && (theCue != null) && (theCue.CueType == CueType.URL);
                 }
 
                 #endregion

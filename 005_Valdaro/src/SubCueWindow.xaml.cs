@@ -78,7 +78,7 @@ namespace Valdaro
                 // flagged for a separate window. When the flag was cleared first, the
                 // property-change handler closed this window and nothing is re-shown here.
                 if (thisCue.NowShowing && thisCue.ShowInSeparateWindow)
-                    thisCue.Cuelist.ShowCue(null, true, CueMoveDirection.Forwards);
+                    thisCue.Cuelist.ShowCue(null, true, CueMoveDirection.Advance);
             }
 
             base.OnClosed(e);

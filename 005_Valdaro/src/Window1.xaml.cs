@@ -23,14 +23,12 @@ using WPF.JoshSmith.ServiceProviders.UI;
 using Valdaro.Utils;
 using Valdaro.Controls;
 using Valdaro.Output;
-using Valdaro.Output.Audio;
 using Valdaro.ApplicationFramework;
-using Valdaro.Output.Video;
-using DalsaZo.Store;
 using Valdaro.Interfaces;
 
 using Valdaro.MyValdaro;
 using Path = System.IO.Path;
+using DisplayMode = Valdaro.Interfaces.DisplayMode;
 using DalsaZo.Licensing;
 
 namespace Valdaro
@@ -976,7 +974,7 @@ namespace Valdaro
             {
                 switch (e.NewCue.CueType)
                 {
-                    case Valdaro.CuesNew.CueType.Video:
+                    case Valdaro.CuesNew.CueType.Movie:
                         this.VideoControlPanel.IsEnabled = true;
                         this.VideoControlPanel.DataContext = e.NewCue;
                         this.WebControlPanel.IsEnabled = false;
@@ -1059,7 +1057,7 @@ namespace Valdaro
         public void BlankCurrentCue()
         {
             if (CurrentCueList != null)
-                CurrentCueList.ShowCue(null, true);
+                CurrentCueList.ShowCue(null, true, Valdaro.CuesNew.CueMoveDirection.Advance);
         }
 
         private void Window1_Closed(object sender, EventArgs e)
@@ -1078,7 +1076,7 @@ namespace Valdaro
 
         internal void SoloModeExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            myDisplay.Mode = DisplayMode.Solo;
+            myDisplay.Mode = DisplayMode.FullScreen;
         }
 
         internal void SoloModeCanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -1088,7 +1086,7 @@ namespace Valdaro
 
         internal void DualDisplayModeExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            myDisplay.Mode = DisplayMode.Dual;
+            myDisplay.Mode = DisplayMode.DualScreen;
         }
 
         internal void DualDisplayModeCanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -1109,7 +1107,7 @@ namespace Valdaro
 
         private void SoloModeActive(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = (myDisplay.Mode == DisplayMode.Solo);
+            e.CanExecute = (myDisplay.Mode == DisplayMode.FullScreen);
         }
         #endregion
 
@@ -1843,7 +1841,7 @@ namespace Valdaro
             // only.
             if (e.Key == Key.B)
             {
-                thisCatalog.ShowCue(null, true);
+                thisCatalog.ShowCue(null, true, Valdaro.CuesNew.CueMoveDirection.Advance);
                 thisCatalog.PlayCue(null, true);
                 e.Handled = true;
             }
@@ -1856,7 +1854,7 @@ namespace Valdaro
             {
 				ListView l = CueListView;
 				if (l != null && l.SelectedItem != null)
-					((l.SelectedItem as Valdaro.CuesNew.ICue)).ShowCue(true);
+					((l.SelectedItem as Valdaro.CuesNew.ICue)).ShowCue(true, Valdaro.CuesNew.CueMoveDirection.Requested);
                 // Return is marked handled even when no cue is selected, so it never reaches other
                 // controls while the main window has focus.
                 e.Handled = true;
@@ -1896,7 +1894,7 @@ namespace Valdaro
             Window1 w = sender as Window1;
             if (w != null && w.thisCatalog != null)
             {
-                w.thisCatalog.ShowCue(null, true);
+                w.thisCatalog.ShowCue(null, true, Valdaro.CuesNew.CueMoveDirection.Advance);
                 w.thisCatalog.PlayCue(null, true);
             }
         }
@@ -2293,7 +2291,7 @@ namespace Valdaro
 				// Only the first video cue in the selected playlist is opened for preparation.
 				foreach (Valdaro.CuesNew.ICue c in (this.CueCatalog.SelectedItem as Valdaro.CuesNew.ICuelist).Collection)
 				{
-					if (c.CueType == Valdaro.CuesNew.CueType.Video)
+					if (c.CueType == Valdaro.CuesNew.CueType.Movie)
 					{
 						VideoPrep.Launch(c as Valdaro.CuesNew.GRCue);
 						return;

@@ -1,0 +1,76 @@
+using System.Windows;
+using System.Windows.Media;
+using Valdaro.Output;
+
+namespace Valdaro
+{
+    /// <summary>
+    /// The audience window of the Solo and Dual display modes. Display moves the audience
+    /// screen's display host into it and shows it over a screen; a CoverStageWindow lies over it
+    /// and takes the mouse and keys while interaction is locked.
+    /// </summary>
+    public partial class StageWindow : Window, IHookedWindow, IStageWindow
+    {
+        private CoverStageWindow cover;
+
+        public StageWindow(Window1 mainWindow)
+        {
+            InitializeComponent();
+            // MainWindow must be set before the cover is made, which reads it.
+            MainWindow = mainWindow;
+            cover = new CoverStageWindow(this);
+        }
+
+        public Window1 MainWindow { get; private set; }
+
+        #region IStageWindow Methods
+
+        /// <summary>
+        /// The bounds are the screen's, in device pixels; the window takes them in WPF units. The
+        /// cover follows the stage's place, size and visibility by itself.
+        /// </summary>
+        public void MakeActive(System.Drawing.Rectangle bounds)
+        {
+            Matrix fromDevice = PresentationSource.FromVisual(MainWindow).CompositionTarget.TransformFromDevice;
+            Point topLeft = fromDevice.Transform(new Point(bounds.Left, bounds.Top));
+            Point bottomRight = fromDevice.Transform(new Point(bounds.Right, bounds.Bottom));
+            Left = topLeft.X;
+            Top = topLeft.Y;
+            Width = bottomRight.X - topLeft.X;
+            Height = bottomRight.Y - topLeft.Y;
+            Show();
+            Activate();
+        }
+
+        public void MakeInactive()
+        {
+            Hide();
+        }
+
+        public void SetInteractiveMode(bool isEnabled)
+        {
+            cover.SetInteractiveMode(isEnabled);
+        }
+
+        #endregion
+
+        #region IHookedWindow Methods
+
+        /// <summary>
+        /// The stage shows nothing in place of the host it hands back.
+        /// </summary>
+        public DisplayHost UnhookChild(bool showPreview)
+        {
+            DisplayHost child = DisplayPane.Child as DisplayHost;
+            DisplayPane.Child = null;
+            return child;
+        }
+
+        public void HookChild(DisplayHost newChild)
+        {
+            DisplayPane.Child = newChild;
+        }
+
+        #endregion
+    }
+}
