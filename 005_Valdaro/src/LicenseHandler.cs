@@ -17,7 +17,6 @@ namespace Valdaro
         private class ConversionRequest
         {
             public bool isViewer;
-            public bool isAnonymous;
             public string email;
             public string password;
             public string machineId;
@@ -43,7 +42,6 @@ namespace Valdaro
             ConversionRequest request = new ConversionRequest()
             {
                 isViewer = isViewer,
-                isAnonymous = store.IsAnonymous,
                 email = store.Username_Permanent,
                 password = store.Password_Permanent,
                 machineId = store.UniqueMachineID
@@ -75,10 +73,7 @@ namespace Valdaro
                 {
                     // The store may hand back another machine ID; the credentials keep the one it
                     // gave.
-                    if (request.isAnonymous)
-                        store.SetAnonymousCredentials(e.Result as string);
-                    else
-                        store.SetCredentials(request.email, request.password, e.Result as string);
+                    store.SetCredentials(request.email, request.password, e.Result as string);
                     ObjectFactory.SessionManager().RequestLicenseUpdates = true;
                     result.IsConversionSuccessful = true;
                 }
