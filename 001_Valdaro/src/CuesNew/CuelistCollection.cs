@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Valdaro.DTO;
-using Valdaro.ExtensionMethods;
 using Valdaro.Interfaces;
 
 namespace Valdaro.CuesNew

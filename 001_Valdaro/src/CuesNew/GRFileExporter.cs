@@ -5,7 +5,6 @@ using System.Windows.Media.Imaging;
 using ICSharpCode.SharpZipLib.Zip;
 
 using Valdaro.Utils;
-using Valdaro.Cues;
 
 namespace Valdaro.CuesNew
 {

@@ -217,7 +217,7 @@ namespace Valdaro.CuesNew
 			// Cleared so ThumbPath asks the output again for the new location.
 			_thumbPath = null;
 			_Thumbloc = thumbLoc;
-			OnPropertyChanged(new PropertyChangedEventArgs("ThumbLoc"));
+			OnPropertyChanged(new PropertyChangedEventArgs("Thumbloc"));
 
 			_isModified = true;
 			RefreshThumbnail();

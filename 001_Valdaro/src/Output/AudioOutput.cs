@@ -2,6 +2,7 @@ using System.Windows;
 using Valdaro.ApplicationFramework;
 using Valdaro.CuesNew;
 using Valdaro.Interfaces;
+using AudioLoopMode = Valdaro.Interfaces.AudioLoopMode;
 
 namespace Valdaro.Output
 {
@@ -14,7 +15,7 @@ namespace Valdaro.Output
 
 		public static readonly DependencyProperty LoopModeProperty = DependencyProperty.Register(
 			nameof(LoopMode), typeof(AudioLoopMode), typeof(AudioOutput),
-			new PropertyMetadata(AudioLoopMode.Disabled, OnModeChanged));
+			new PropertyMetadata(AudioLoopMode.LoopOff, OnModeChanged));
 
 		public AudioOutput(ISystemMessages msgs) : base(msgs)
 		{
@@ -27,7 +28,7 @@ namespace Valdaro.Output
 
 		protected override OutputDeviceType OutputType()
 		{
-			return OutputDeviceType.Video;
+			return OutputDeviceType.Audio;
 		}
 
 		public bool LoopAll
@@ -55,7 +56,7 @@ namespace Valdaro.Output
 		{
 			displayconf.AudioLoop = newMode;
 			// LoopAll mirrors LoopMode. It is true only for Loop and false for every other mode.
-			LoopAll = newMode == AudioLoopMode.Loop;
+			LoopAll = newMode == AudioLoopMode.LoopAll;
 		}
 	}
 }

@@ -4,7 +4,6 @@ namespace Valdaro.Output {
     using Valdaro.DTO;
     using Valdaro.Interfaces;
     using System.Diagnostics;
-    using Valdaro.PlaylistNew;
     using Valdaro.CuesNew;
 
     public abstract class AudioVideo : OutputBase, IOutput {

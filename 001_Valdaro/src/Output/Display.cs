@@ -14,8 +14,8 @@ namespace Valdaro.Output
 {
 	public interface IDisplay
 	{
-		DisplayMode Mode { get; set; }
-		bool IsModeValid(DisplayMode aMode);
+		Interfaces.DisplayMode Mode { get; set; }
+		bool IsModeValid(Interfaces.DisplayMode aMode);
 		bool IsPrepModeValid { get; }
 		bool IsDualModeValid { get; }
 		bool IsSoloModeValid { get; }
@@ -59,11 +59,11 @@ namespace Valdaro.Output
 
 		private IDisplayConfiguration displayConfigurator;
 
-		private void msgs_OnStageMoveReady(DisplayMode newMode)
+		private void msgs_OnStageMoveReady(Interfaces.DisplayMode newMode)
 		{
 			// lastCommittedDisplayMode is the mode actually shown. It can differ from Mode between
 			// the prepare and ready messages.
-			DisplayMode oldMode = lastCommittedDisplayMode;
+			Interfaces.DisplayMode oldMode = lastCommittedDisplayMode;
 
 			if (oldMode != newMode)
 			{
@@ -84,8 +84,8 @@ namespace Valdaro.Output
 
 		static Display()
 		{
-			ModeProperty = DependencyProperty.Register("Mode", typeof(DisplayMode), typeof(Display),
-				new PropertyMetadata(DisplayMode.Prep, new PropertyChangedCallback(OnModeChanged)));
+			ModeProperty = DependencyProperty.Register("Mode", typeof(Interfaces.DisplayMode), typeof(Display),
+				new PropertyMetadata(Interfaces.DisplayMode.Prep, new PropertyChangedCallback(OnModeChanged)));
 			DissolveProperty = DependencyProperty.Register("Dissolve", typeof(bool), typeof(Display),
 				new PropertyMetadata(false, new PropertyChangedCallback(OnDissolveChanged)));
 			SuppressPreviewProperty = DependencyProperty.Register("SuppressPreview", typeof(bool), typeof(Display),
@@ -99,12 +99,12 @@ namespace Valdaro.Output
 
 		public static readonly DependencyProperty ModeProperty;
 
-		private DisplayMode lastCommittedDisplayMode;
+		private Interfaces.DisplayMode lastCommittedDisplayMode;
 
 		// Getter and setter for display mode
-		public DisplayMode Mode
+		public Interfaces.DisplayMode Mode
 		{
-			get { return ((DisplayMode)GetValue(ModeProperty)); }
+			get { return ((Interfaces.DisplayMode)GetValue(ModeProperty)); }
 			set { SetValue(ModeProperty, value); }
 		}
 
@@ -117,32 +117,32 @@ namespace Valdaro.Output
 		{
 			// Reached only when Mode actually changes, so setting the same mode sends no prepare
 			// message.
-			msgs.SendPrepareForStageMove((DisplayMode)e.NewValue);
+			msgs.SendPrepareForStageMove((Interfaces.DisplayMode)e.NewValue);
 		}
 
 
 
 
-		public bool IsModeValid(DisplayMode aMode)
+		public bool IsModeValid(Interfaces.DisplayMode aMode)
 		{
 			// Only Dual has a requirement, which is a second screen. Prep and Solo are always
 			// valid.
-			return ((aMode != DisplayMode.Dual) || (ScreenInfo.Count > 1));
+			return ((aMode != Interfaces.DisplayMode.DualScreen) || (ScreenInfo.Count > 1));
 		}
 
 		public bool IsPrepModeValid
 		{
-			get { return IsModeValid(DisplayMode.Prep); }
+			get { return IsModeValid(Interfaces.DisplayMode.Prep); }
 		}
 
 		public bool IsDualModeValid
 		{
-			get { return IsModeValid(DisplayMode.Dual); }
+			get { return IsModeValid(Interfaces.DisplayMode.DualScreen); }
 		}
 
 		public bool IsSoloModeValid
 		{
-			get { return IsModeValid(DisplayMode.Solo); }
+			get { return IsModeValid(Interfaces.DisplayMode.FullScreen); }
 		}
 
 
@@ -206,9 +206,9 @@ namespace Valdaro.Output
 		/// Prep is hosted by the main window, while Solo and Dual share the stage window. A Solo to
 		/// Dual switch therefore only moves the stage window and does not rehost.
 		/// </summary>
-		private IHookedWindow FindHookedWindow(DisplayMode mode)
+		private IHookedWindow FindHookedWindow(Interfaces.DisplayMode mode)
 		{
-			if (mode == DisplayMode.Prep)
+			if (mode == Interfaces.DisplayMode.Prep)
 			{
 				return (mainWindow as IHookedWindow);
 			}
@@ -216,7 +216,7 @@ namespace Valdaro.Output
 			return (stageWindow as IHookedWindow);
 		}
 
-		private void SetStageVisible(DisplayMode oldMode, DisplayMode newMode)
+		private void SetStageVisible(Interfaces.DisplayMode oldMode, Interfaces.DisplayMode newMode)
 		{
 			IHookedWindow oldHost = FindHookedWindow(oldMode);
 			IHookedWindow newHost = FindHookedWindow(newMode);
@@ -226,7 +226,7 @@ namespace Valdaro.Output
 			if (!oldHost.Equals(newHost))
 			{
 				// The transition container is kept only when moving into Dual.
-				bool keepTransitionContainer = (newMode == DisplayMode.Dual);
+				bool keepTransitionContainer = (newMode == Interfaces.DisplayMode.DualScreen);
 				// unhook it from old parent
 				DisplayHost dispHost = oldHost.UnhookChild(keepTransitionContainer);
 				newHost.HookChild(dispHost);
@@ -238,19 +238,19 @@ namespace Valdaro.Output
 			if (stageWindow is IStageWindow)
 			{
 				IStageWindow sw = stageWindow as IStageWindow;
-				if (newMode == DisplayMode.Prep)
+				if (newMode == Interfaces.DisplayMode.Prep)
 				{
 					sw.MakeInactive();
 					mainWindow.Activate();
 				}
-				else if (newMode == DisplayMode.Solo)
+				else if (newMode == Interfaces.DisplayMode.FullScreen)
 				{
 					// Solo covers the screen the main window is on, while Dual uses the other
 					// screen.
 					Rectangle bounds = (ScreenInfo.CurrentDisplayBoundsFor(MainWindow));
 					sw.MakeActive(bounds);
 				}
-				else if (newMode == DisplayMode.Dual)
+				else if (newMode == Interfaces.DisplayMode.DualScreen)
 				{
 					Rectangle bounds = (ScreenInfo.AlternateDisplayBoundsFor(MainWindow));
 					sw.MakeActive(bounds);
