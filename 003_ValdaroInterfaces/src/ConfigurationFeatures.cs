@@ -61,7 +61,58 @@ namespace Valdaro.Interfaces
 		Twitter,
 
 		/// <summary>Shows Speaker notes view</summary>
-		SpeakerNotes
+		SpeakerNotes,
+
+		/// <summary>Allows the main window to open (with OnlineSupport, either one)</summary>
+		PlanningEnabled,
+
+		/// <summary>Allows the main window to open and shows the online help</summary>
+		OnlineSupport,
+
+		/// <summary>Marks an active subscription while the licence is checked</summary>
+		ActiveUser,
+
+		/// <summary>Marks a valid purchase while the licence is checked</summary>
+		ValidPurchaser,
+
+		/// <summary>Hides the licence expired cover</summary>
+		FullMode,
+
+		/// <summary>Hides the licence expired cover</summary>
+		SimpleMode,
+
+		/// <summary>With ViewerToPersonal, offers the licence available cover</summary>
+		Disabled,
+
+		/// <summary>With Disabled, offers the licence available cover</summary>
+		ViewerToPersonal,
+
+		/// <summary>Keeps the stage cover controls visible</summary>
+		NoControlArea,
+
+		/// <summary>Runs the program as the Viewer</summary>
+		Viewer,
+
+		/// <summary>Licensed for the full program; a viewer may convert to it</summary>
+		Full,
+
+		/// <summary>Shows the broadcast channel frame on the first run</summary>
+		NoAdvertising,
+
+		/// <summary>Shows the broadcast channel frame</summary>
+		AdvertisingNews,
+
+		/// <summary>Shows the broadcast channel frame</summary>
+		AdvertisingAudiences,
+
+		/// <summary>Shows the broadcast channel frame</summary>
+		AdvertisingCommunities,
+
+		/// <summary>Shows the broadcast channel frame when the user asks for it</summary>
+		Community,
+
+		/// <summary>Turns off dropping playlists on the playlist list</summary>
+		NoPlaylistDrop
 	}
 
 }

@@ -32,5 +32,8 @@ namespace Valdaro.Interfaces
 		bool SuppressPreview { get; set; }
 		String LookAndFeel { get; set; }
 		bool ShowInitialHelp { get; set; }
+
+		bool ClickToUnlock { get; set; }
+		bool NotifyLicenseAvailability { get; set; }
 	}
 }

@@ -14,5 +14,7 @@ namespace Valdaro.Interfaces
 		DateTime StartTime { get; }
 		TimeSpan Duration { get; }
 		bool IsOnline { get; }
+
+		bool RequestLicenseUpdates { get; set; }
 	}
 }

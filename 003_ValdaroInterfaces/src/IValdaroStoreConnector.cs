@@ -12,6 +12,7 @@ namespace Valdaro.Interfaces
 		IList<ConfigurationFeatures> RegisterClient(string email, string password, out string machineId);
 		IList<ConfigurationFeatures> RegisterClient(string email, string password, string name, out string machineId);
 		IList<ConfigurationFeatures> RegisterClient(string email, string password, string name, string currentMachineId, out string machineId);
+		IList<ConfigurationFeatures> RegisterClient(string email, string password, string name, string telephone, string company, string currentMachineId, out string machineId);
 		bool RegisterMachine(string installationKey, out string domainMachineId);
 		IList<ConfigurationFeatures> GetInfo(string machineId);
 		IList<IProductInformation> GetProductInfo(string machineId);

@@ -134,11 +134,11 @@ namespace Valdaro.ApplicationFramework {
         /// </summary>
         public static IOutputProxy OutputDevice(OutputDeviceType devType) {
             switch(devType) {
-                case OutputDeviceType.MAIN:
+                case OutputDeviceType.Main:
                     return new TOutputProxy(TOutputProxy.MainOutputType);
-                case OutputDeviceType.AUDIO:
+                case OutputDeviceType.Audio:
                     return new TOutputProxy(TOutputProxy.AudioPlayerType);
-                case OutputDeviceType.VIDEO_PREPARE:
+                case OutputDeviceType.VideoPrep:
                     return new TOutputProxy(TOutputProxy.VideoPrepType);
             }
             return null;

@@ -91,7 +91,7 @@ namespace Valdaro.Utils
 
         void credentialStore_CredentialsChanged(object sender, CredentialsChangedEventArgs e)
         {
-            if (e.State == CredentialsChangedState.Changed)
+            if (e.State == CredentialsChangedState.Permanent)
             {
                 ChangedCredentials();
             }
