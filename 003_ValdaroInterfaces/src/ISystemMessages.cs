@@ -42,6 +42,7 @@ namespace Valdaro.Interfaces
 		/// Raised when listeners are ready for the stage move to go ahead.
 		/// </summary>
 		event StageMoveReadyEventHandler OnStageMoveReady;
+		event DisplayTransitionStartingEventHandler OnDisplayTransitionStarting;
 		event FeaturesChangedEventHandler OnFeaturesChanged;
 	}
 }

@@ -64,7 +64,7 @@ namespace GrassrootConnection {
                 // A zero date in both halves is replaced by the current time.
                 dt = System.DateTime.Now;
             }
-            Valdaro.DTO.MediaDTO ret = new Valdaro.DTO.MediaDTO(((uint)(rec->MediaID)), this.UnMarshalString(rec->Filename), dt, ((uint)(rec->Duration)), rec->Noload, rec->NoDB, rec->NoMeters, rec->NoLibrary, rec->NoProcess, rec->NoImport, rec->NoRun, rec->NoThumb);
+            Valdaro.DTO.MediaDTO ret = new Valdaro.DTO.MediaDTO(((uint)(rec->MediaID)), this.UnMarshalString(rec->Filename), dt, rec->MediaType, ((int)(rec->Duration)), rec->Noload, rec->NoDB, rec->NoMeters, rec->NoLibrary, rec->NoProcess, rec->NoImport, rec->NoRun);
             return ret;
         }
         
@@ -99,7 +99,7 @@ namespace GrassrootConnection {
         /// <summary>
         /// The explicit offsets must match the native record exactly, and declaration order does
         /// not matter. Filename fills bytes 28..287, directly before filedateLo at 288. Bytes
-        /// 300..303 are not read.
+        /// 300..303 hold the media type.
         /// </summary>
         [System.Runtime.InteropServices.StructLayoutAttribute(System.Runtime.InteropServices.LayoutKind.Explicit)]
         public unsafe struct TMwRecord {
@@ -112,6 +112,14 @@ namespace GrassrootConnection {
 
             [System.Runtime.InteropServices.FieldOffsetAttribute(296)]
             public uint Duration;
+
+            /// <summary>
+            /// The media type bits follow Duration. The ints from 304 on carry, in this order, the
+            /// DTO's thumbLoc, thumbCount, thumbSize, left, right, top and bottom; NoThumb at 332 is
+            /// not read.
+            /// </summary>
+            [System.Runtime.InteropServices.FieldOffsetAttribute(300)]
+            public uint MediaType;
             
             [System.Runtime.InteropServices.FieldOffsetAttribute(304)]
             public int Noload;
