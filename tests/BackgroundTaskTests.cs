@@ -58,7 +58,6 @@ namespace Valdaro.Tests
 			Task task = new Task { Work = work };
 			// The previous task is let go just after its end is reported.
 			Assert.True(SpinWait.SpinUntil(() => BackgroundTaskManager.ScheduleTask(task), 5000));
-			Assert.True(reporter.CanCancel);
 			return task;
 		}
 
@@ -71,6 +70,7 @@ namespace Valdaro.Tests
 
 			Task task = Run(reporter, progress => release.WaitOne());
 			Assert.True(task.Started.WaitOne(5000));
+			Assert.True(reporter.CanCancel);
 			Assert.False(BackgroundTaskManager.ScheduleTask(new Task()));
 			release.Set();
 			Assert.True(task.Ended.WaitOne(5000));

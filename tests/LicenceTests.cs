@@ -54,7 +54,8 @@ namespace Valdaro.Tests
 				Assert.True(licenses.LicenseError);
 				Assert.Null(licenses.LicenseInformation);
 				Assert.Equal(6, session.PackageErrorCode);
-				Assert.False(File.Exists(folder.File("license.xml")));
+				// The file goes just after the change is announced.
+				Assert.True(SpinWait.SpinUntil(() => !File.Exists(folder.File("license.xml")), 5000));
 				session.End();
 			}
 		}

@@ -104,6 +104,9 @@ namespace StoreServer
 
                 using (HttpListenerResponse response = context.Response)
                 {
+                    // Each request gets its own connection, so that no client reuses one that
+                    // this server has already let go.
+                    response.KeepAlive = false;
                     lock (_lock)
                     {
                         Answer(context.Request.Url.AbsolutePath, context.Request.QueryString, response);
