@@ -99,7 +99,7 @@ namespace Valdaro.Tests
 				credentials.SetCredentials("user@example.com", null, "M1");
 				List<CredentialsChangedState> changes = new List<CredentialsChangedState>();
 				credentials.CredentialsChanged += (sender, e) => changes.Add(e.State);
-				credentials.MachineIDChanged += (sender, e) => Assert.True(false, "machine ID changed");
+				credentials.MachineIDChanged += (sender, e) => Assert.Fail("machine ID changed");
 
 				credentials.SetTemporaryCredentials("other@example.com", "secret");
 				Assert.True(credentials.UsingTemporaryCredentials);
