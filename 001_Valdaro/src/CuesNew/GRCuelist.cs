@@ -229,16 +229,35 @@ namespace Valdaro.CuesNew
             return null;
         }
 
+        /// <summary>
+        /// A list not yet populated holds no cues to refresh: Populate reads them as they are.
+        /// </summary>
         internal void Messages_PlaylistRecordUpdate(uint cueID, uint playlistID)
         {
-            GRCue cue = (playlistID == CuelistID) ? FindCue(cueID) : null;
+            if (_populated && playlistID == CuelistID)
+            {
+                RefreshCue(cueID);
+            }
+        }
+
+        internal void Messages_MediaRecordUpdate(uint mediaID)
+        {
+            if (_populated)
+            {
+                RefreshMedia(mediaID);
+            }
+        }
+
+        private void RefreshCue(uint cueID)
+        {
+            GRCue cue = FindCue(cueID);
             if (cue != null)
             {
                 cue.Refresh(Connector.GetCueInfo(cueID));
             }
         }
 
-        internal void Messages_MediaRecordUpdate(uint mediaID)
+        private void RefreshMedia(uint mediaID)
         {
             MediaDTO media = null;
             foreach (ICue c in Collection)
@@ -262,7 +281,7 @@ namespace Valdaro.CuesNew
         private int PositionOf(ICue cue, bool after)
         {
             int index = Collection.IndexOf(cue);
-            if (cue == null || index < 0)
+            if (index < 0)
             {
                 return Connector.Count();
             }
