@@ -79,14 +79,14 @@ namespace Valdaro.Tests
 			Assert.Equal(new[] { "Public=PUBLIC", "Band=7" }, permissions.Select(p => p.DisplayString + "=" + p.Value));
 		}
 
-		// The gofile list for user "ann" is served under /xml/HEX616E6E/<password>; each password
-		// picks a reply.
+		// The gofile list for user "ann" is served at /xml/HEX616E6E/<password> (MyValdaRo's path
+		// starts with "//"); each password picks a reply.
 		[Theory]
-		[InlineData("good", null)]
-		[InlineData("wrong", typeof(InvalidMyValdaroCredentialsException))]
-		[InlineData("broken", typeof(MyValdaroDataException))]
-		[InlineData("badsize", typeof(MyValdaroDataException))]
-		public void PortalRepliesAreTurnedIntoTheirResults(string password, Type expected)
+		[InlineData("good", "")]
+		[InlineData("wrong", "InvalidMyValdaroCredentialsException")]
+		[InlineData("broken", "MyValdaroDataException")]
+		[InlineData("badsize", "MyValdaroDataException")]
+		public void PortalRepliesAreTurnedIntoTheirResults(string password, string expected)
 		{
 			var replies = new Dictionary<string, string> {
 				{ "good", "<gofiles>" + Gofile(1, "A", "null", "ann") + "</gofiles>" },
@@ -103,7 +103,7 @@ namespace Valdaro.Tests
 				{
 					var context = listener.GetContext();
 					string reply;
-					if (context.Request.Url.AbsolutePath == "/xml/HEX616E6E/" + password && replies.TryGetValue(password, out reply))
+					if (context.Request.Url.AbsolutePath.EndsWith("/xml/HEX616E6E/" + password) && replies.TryGetValue(password, out reply))
 					{
 						byte[] body = Encoding.UTF8.GetBytes(reply);
 						context.Response.OutputStream.Write(body, 0, body.Length);
@@ -115,7 +115,7 @@ namespace Valdaro.Tests
 				server.Start();
 				var error = Record.Exception(() => myValdaro.CheckCredentials("ann", password));
 				server.Join();
-				Assert.Equal(expected, error == null ? null : error.GetType());
+				Assert.Equal(expected, error == null ? "" : error.GetType().Name);
 			}
 			finally
 			{
