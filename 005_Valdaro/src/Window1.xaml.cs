@@ -35,7 +35,7 @@ namespace Valdaro
 {
     public partial class Window1 : ValdaroBaseWindow, IApplicationErrorHandler, IHookedWindow, INotifyPropertyChanged
     {
-		private ICuelistCatalog thisCatalog;
+		private Valdaro.CuesNew.ICuelistCatalog thisCatalog;
 		private MyValdaRo myValdaro;
 		private ListViewDragDropManager<Valdaro.CuesNew.ICue> dragMgr;
 		private Display myDisplay;

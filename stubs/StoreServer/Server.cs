@@ -31,6 +31,8 @@ namespace StoreServer
         private readonly Dictionary<string, Account> _accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
         // Each client machine the store registered, with its account (null when anonymous).
         private readonly Dictionary<string, Account> _machines = new Dictionary<string, Account>();
+        // The client machines whose last registration said the copy is a viewer (isViewer).
+        private readonly HashSet<string> _viewers = new HashSet<string>();
         // Installation keys handed out for domain installations, and the machines registered with
         // them ("key|machine name" to domain machine ID).
         private readonly HashSet<string> _installationKeys = new HashSet<string>();
@@ -61,6 +63,17 @@ namespace StoreServer
         public void Dispose()
         {
             _listener.Close();
+        }
+
+        /// <summary>
+        /// Whether the client machine's last registration said the copy is a viewer.
+        /// </summary>
+        public bool IsViewer(string machineId)
+        {
+            lock (_lock)
+            {
+                return _viewers.Contains(machineId);
+            }
         }
 
         /// <summary>
@@ -199,6 +212,14 @@ namespace StoreServer
                 machineId = Guid.NewGuid().ToString("N");
             }
             _machines[machineId] = account;
+            if (query["isViewer"] == "true")
+            {
+                _viewers.Add(machineId);
+            }
+            else
+            {
+                _viewers.Remove(machineId);
+            }
             return Reply("REG", 0, "s2", machineId);
         }
 

@@ -22,7 +22,9 @@ namespace Valdaro.CuesNew
         Text = DTOCueType.Text,
         Audio = DTOCueType.Audio,
         AudioLive = DTOCueType.AudioLive,
-        Unknown = DTOCueType.Unknown
+        Unknown = DTOCueType.Unknown,
+        // A blank show; no media record has it (Window1 clears the cue panels for it).
+        Blank
     }
 
     /// <summary>
