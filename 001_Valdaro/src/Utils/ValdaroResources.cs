@@ -58,7 +58,7 @@ namespace Valdaro.Utils
 
             if (resourcesAssembly == null)
             {
-                ValdaroTrace.TraceInfo("Attempting to load default resource assembly");
+                ValdaroTrace.Instance.TraceInfo("Attempting to load default resource assembly");
                 Evidence baseEvidence = currentDomain.Evidence;
                 try
                 {
@@ -66,13 +66,13 @@ namespace Valdaro.Utils
                 }
                 catch (Exception)
                 {
-                    ValdaroTrace.TraceCritical("Unable to locate resource assembly");
+                    ValdaroTrace.Instance.TraceCritical("Unable to locate resource assembly");
                     throw;
                 }
             }
 
             // Now get an accessor class, which will provide the string definitions
-            ValdaroTrace.TraceInfo("Locating resources in assembly " + resourcesAssembly.FullName);
+            ValdaroTrace.Instance.TraceInfo("Locating resources in assembly " + resourcesAssembly.FullName);
             Type[] types = null;
             try
             {
@@ -86,7 +86,7 @@ namespace Valdaro.Utils
                 Exception[] types2 = rtle.LoaderExceptions;
                 foreach (Exception x in types2)
                 {
-                    ValdaroTrace.TraceInfo("Unable to load type: " + x.Message);
+                    ValdaroTrace.Instance.TraceInfo("Unable to load type: " + x.Message);
                 }
             }
             foreach (Type t in types)
@@ -110,7 +110,7 @@ namespace Valdaro.Utils
             // throws on the null accessor type.
             if ((accessorType == null) || (fileTypeAccessorType == null))
             {
-                ValdaroTrace.TraceCritical("Unable to locate reources");
+                ValdaroTrace.Instance.TraceCritical("Unable to locate reources");
             }
         }
 
@@ -133,7 +133,7 @@ namespace Valdaro.Utils
                 }
                 catch (Exception)
                 {
-                    ValdaroTrace.TraceInfo("Unable to get resource string for " + name);
+                    ValdaroTrace.Instance.TraceInfo("Unable to get resource string for " + name);
                     return "";
                 }
             }
