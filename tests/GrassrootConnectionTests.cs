@@ -15,14 +15,17 @@ namespace Valdaro.Tests
 	/// files, and the tests that drive the shared outputs run together in this collection.
 	/// </summary>
 	[Collection("Grassroot engine")]
-	public class GrassrootConnectionTests
+	public class GrassrootConnectionTests : IDisposable
 	{
 		const uint Unknown = uint.MaxValue;
 		readonly PlaylistCollectionConnector conn = new PlaylistCollectionConnector();
+		readonly TempAppData files = new TempAppData();
 
-		static string NewFile(string ext)
+		public void Dispose() { files.Dispose(); }
+
+		string NewFile(string ext)
 		{
-			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ext);
+			string path = files.File(Guid.NewGuid().ToString("N") + ext);
 			File.WriteAllText(path, "media");
 			return path;
 		}
@@ -95,7 +98,7 @@ namespace Valdaro.Tests
 			Assert.Throws<PlaylistAccessCueNotFoundException>(() => pc.GetCueInfo(Unknown));
 			Assert.Throws<PlaylistAccessCueInsertFailedException>(() => pc.Insert(cue.BackgroundMediaID, 2));
 			Assert.Throws<PlaylistAccessCueInsertFailedException>(() => pc.Append(Unknown));
-			Assert.Throws<PlaylistAccessCueInsertFailedException>(() => pc.Append(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg")));
+			Assert.Throws<PlaylistAccessCueInsertFailedException>(() => pc.Append(files.File(Guid.NewGuid() + ".jpg")));
 			Assert.Throws<PlaylistAccessCueMoveFailedException>(() => pc.Move(cue.ID, 1));
 			Assert.Throws<PlaylistAccessCueMoveFailedException>(() => pc.Move(Unknown, 0));
 			Assert.Throws<PlaylistAccessCueDeleteFailedException>(() => pc.Delete(Unknown));
@@ -143,7 +146,7 @@ namespace Valdaro.Tests
 		[Fact]
 		public void PresentationSlidesGiveItsDurationAndSubCues()
 		{
-			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pptx");
+			string file = files.File(Guid.NewGuid().ToString("N") + ".pptx");
 			using (ZipArchive zip = new ZipArchive(File.Create(file), ZipArchiveMode.Create))
 				for (int i = 1; i <= 3; i++) zip.CreateEntry("ppt/slides/slide" + i + ".xml");
 			IMWProxy mw = conn.MWProxy();

@@ -14,8 +14,12 @@ namespace Valdaro.Tests
 	/// <summary>
 	/// Speaker notes: read per slide from a presentation, and kept per cue and sub-cue.
 	/// </summary>
-	public class SpeakerNotesTests
+	public class SpeakerNotesTests : IDisposable
 	{
+		readonly TempAppData files = new TempAppData();
+
+		public void Dispose() { files.Dispose(); }
+
 		static Shape Placeholder(PlaceholderValues type, params string[] paragraphs)
 		{
 			return new Shape(
@@ -26,9 +30,9 @@ namespace Valdaro.Tests
 		}
 
 		/// <summary>A presentation whose slides have these notes (null: no notes page).</summary>
-		public static string Presentation(params string[][] notes)
+		string Presentation(params string[][] notes)
 		{
-			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pptx");
+			string path = files.File("notes.pptx");
 			using (PresentationDocument doc = PresentationDocument.Create(path, PresentationDocumentType.Presentation))
 			{
 				PresentationPart part = doc.AddPresentationPart();
@@ -54,7 +58,7 @@ namespace Valdaro.Tests
 			string file = Presentation(new[] { "Welcome", "Second line" }, null, new[] { "Thanks" });
 			Assert.Equal(new[] { "Welcome\nSecond line", "", "Thanks" }, new GRPPTConnector().GetSpeakerNotes(file));
 
-			string notAPresentation = Path.GetTempFileName();
+			string notAPresentation = files.File("notes.txt");
 			File.WriteAllText(notAPresentation, "text");
 			Assert.Empty(new GRPPTConnector().GetSpeakerNotes(notAPresentation));
 		}
