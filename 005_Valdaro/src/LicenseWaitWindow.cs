@@ -169,7 +169,9 @@ namespace Valdaro
         #region Private Methods
         private void Configurator_FeaturesChanged(object sender, EventArgs e)
         {
-            CheckFeatures();
+            // FeaturesChanged may fire on the session's thread, so the check is marshalled to the
+            // dispatcher, as LicenseExpired and LicenseAvailable do.
+            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action<object>(d => CheckFeatures()), null);
         }
 
         private void CheckFeatures()

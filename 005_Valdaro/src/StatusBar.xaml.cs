@@ -146,11 +146,11 @@ namespace Valdaro
 
         private void _worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            // e.Cancel is set on the worker thread once CancelAsync is seen only if the loop
-            // checks it; with nothing setting it here, a cancelled timer still runs until the
-            // countdown ends.
-            while (!e.Cancel && !DecrementCountdown())
+            // A stopped timer ends the loop and marks the run cancelled, so the completion handler
+            // leaves the current status in place.
+            while (!worker.CancellationPending && !DecrementCountdown())
                 Thread.Sleep(1000);
+            e.Cancel = worker.CancellationPending;
         }
 
         private void StartDefaultTimer() 

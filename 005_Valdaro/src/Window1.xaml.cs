@@ -169,7 +169,7 @@ namespace Valdaro
                 this.ResponseCover.ShowDialog(String.Format("{0}\n{1}", ObjectFactory.AppResources.GetString("MyValdaro_Register_Question1"), ObjectFactory.AppResources.GetString("MyValdaro_Register_Question2"))
                     , new List<ResponseCover.ButtonSpec>() {
                         new ResponseCover.ButtonSpec(ObjectFactory.AppResources.GetString("Yes"), "yes", ObjectFactory.AppResources.GetString("MyValdaro_Register_YesTooltip"), true)
-                        , new ResponseCover.ButtonSpec(ObjectFactory.AppResources.GetString("No"), "no", ObjectFactory.AppResources.GetString("MyValdaro_Register_YesTooltip"), false)
+                        , new ResponseCover.ButtonSpec(ObjectFactory.AppResources.GetString("No"), "no", ObjectFactory.AppResources.GetString("MyValdaro_Register_NoTooltip"), false)
                     });
                 // The return value reports only whether the user was already authenticated.
                 // Registration, if the user accepts, completes later and asynchronously, so the
@@ -2227,7 +2227,7 @@ namespace Valdaro
 		private void DownloadGofile(IMyValdaroGofile parameter)
 		{
 			if (parameter != null)
-                BackgroundTaskManager.ScheduleTask(new DownloadGofileTask (parameter, myValdaro, thisCatalog));
+                BackgroundTaskManager.ScheduleTask(new DownloadGofileTask (parameter, MyValdaro, thisCatalog));
 		}
 
 		private void DownloadGofileExecuted(object sender, ExecutedRoutedEventArgs e)

@@ -67,7 +67,7 @@ namespace Valdaro
         /// </summary>
         void _worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e.Error == null)
+            if (e.Error == null && e.Result != null)
             {
                 System.Diagnostics.Process.Start(e.Result as string);
             }
@@ -239,6 +239,9 @@ namespace Valdaro
                     Dispatcher.Invoke(DispatcherPriority.Normal,
                         new EventDelegate((object sender2) =>
                         {
+                            // As above, so that closing the window does not end the application
+                            // with exit code 0 before Shutdown(1) is reached.
+                            this.ShutdownMode = ShutdownMode.OnExplicitShutdown;
                             (sender2 as Window).Close();
                             // Exit code 1 reports that startup ended without a licence.
                             Shutdown(1);
@@ -286,11 +289,19 @@ namespace Valdaro
             string id;
             // The store must be writable before the service is asked, so a machine is not
             // registered remotely without the ID being kept locally.
-            if (ObjectFactory.MachineCredentialStore().IsWritable
-                && ObjectFactory.ValdaroStoreConnector().RegisterMachine(installationKey, out id))
+            try
             {
-                ObjectFactory.MachineCredentialStore().DomainMachineID = id;
-                return true;
+                if (ObjectFactory.MachineCredentialStore().IsWritable
+                    && ObjectFactory.ValdaroStoreConnector().RegisterMachine(installationKey, out id))
+                {
+                    ObjectFactory.MachineCredentialStore().DomainMachineID = id;
+                    return true;
+                }
+            }
+            catch (ValdaroStoreException)
+            {
+                // The store connector reports every failure by throwing; the machine is then not
+                // registered.
             }
             return false;
         }

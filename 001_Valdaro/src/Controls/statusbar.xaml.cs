@@ -162,12 +162,12 @@ namespace Valdaro.Controls
     }
 
     /// <summary>
-    /// Runs on a worker thread, so it only touches the locked counter. It checks e.Cancel, not
-    /// worker.CancellationPending, so the loop ends only when the countdown runs out.
+    /// Runs on a worker thread, so it only touches the locked counter. A stopped timer ends the
+    /// loop and marks the run cancelled, so the completion handler leaves the status in place.
     /// </summary>
     void worker_DoWork(object sender, DoWorkEventArgs e)
     {
-      while (!e.Cancel)
+      while (!worker.CancellationPending)
       {
         if (AdjustCountResetDown())
         {
@@ -175,6 +175,7 @@ namespace Valdaro.Controls
         }
         System.Threading.Thread.Sleep(1000);
       }
+      e.Cancel = worker.CancellationPending;
     }
 
     private void StartStatusTimerIfRequired()
