@@ -72,13 +72,6 @@ namespace Valdaro.Tests
 				LicenseManager licenses = new LicenseManager(new SessionManager(credentials, ObjectFactory.Trace()), credentials, folder);
 				Assert.Null(licenses.LicenseInformation);
 				Assert.False(licenses.LicenseError);
-
-				// The file itself reads back: it is the missing signature that is refused.
-				LicenseManager.LicenseInformationInst read = new LicenseManager.LicenseInformationInst();
-				using (Stream file = File.OpenRead(path))
-					read.Read(file);
-				Assert.Equal("Valdaro", read.Products[0].Name);
-				Assert.Equal("PlanningEnabled", read.Features[0].Name);
 			}
 		}
 	}

@@ -260,7 +260,8 @@ namespace Valdaro
         private void Grid_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Lets the window be dragged by any part of the grid.
-            DragMove();
+            if (e.ChangedButton == MouseButton.Left)
+                DragMove();
         }
 
     }

@@ -265,7 +265,7 @@ namespace StoreServer
         private string GetRedirectURL(string email, string password, string requestedUri)
         {
             Account account;
-            if (email == null || !_accounts.TryGetValue(email, out account) || account.Password == null || account.Password != password)
+            if (email == null || !_accounts.TryGetValue(email, out account) || (account.Password != null && account.Password != password))
             {
                 return Reply("PVT", 1);
             }

@@ -14,6 +14,7 @@ namespace Valdaro.MyValdaro {
 		public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(MyValdaroGroup));
 
 		ObservableCollection<MyValdaroGroup> _children = new ObservableCollection<MyValdaroGroup>();
+		string _title;
 		bool _markedForDelete = false;
 
 		public MyValdaroGroup(string key, string title, bool isGroupContainer) {
@@ -27,12 +28,17 @@ namespace Valdaro.MyValdaro {
 			private set;
 		}
 
+		/// <summary>
+		/// Kept in a field too, so that a download task can read it off the UI thread; the
+		/// dependency property tells the tree of a change.
+		/// </summary>
 		public string Title {
 			get {
-				return (string)GetValue(TitleProperty);
+				return _title;
 			}
 
 			internal set {
+				_title = value;
 				SetValue(TitleProperty, value);
 			}
 		}

@@ -1,13 +1,16 @@
 using System;
 using System.Windows;
 using System.Windows.Interop;
+using System.Windows.Media;
 using Screen = System.Windows.Forms.Screen;
 
 namespace Valdaro.Utils
 {
 	/// <summary>
 	/// The screens of the machine by number (their order in Screen.AllScreens), and areas placed
-	/// relative to the screen they are on.
+	/// relative to the screen they are on. Screens count in device pixels and windows in WPF
+	/// units, so the areas, points and bounds here are turned into WPF units with the main
+	/// window's transform.
 	/// </summary>
 	public static class ScreenInfo
 	{
@@ -23,7 +26,7 @@ namespace Valdaro.Utils
 		{
 			Screen[] screens = Screen.AllScreens;
 			System.Drawing.Rectangle r = (screen >= 0 && screen < screens.Length) ? screens[screen].Bounds : Screen.PrimaryScreen.Bounds;
-			return new Rect(r.X, r.Y, r.Width, r.Height);
+			return Rect.Transform(new Rect(r.X, r.Y, r.Width, r.Height), FromDevice);
 		}
 
 		/// <summary>
@@ -31,14 +34,16 @@ namespace Valdaro.Utils
 		/// </summary>
 		public static Rect MapAreaToScreen(Rect area, out int screen)
 		{
-			screen = IndexOf(Screen.FromRectangle(new System.Drawing.Rectangle((int)area.X, (int)area.Y, (int)area.Width, (int)area.Height)));
+			Rect device = Rect.Transform(area, ToDevice);
+			screen = IndexOf(Screen.FromRectangle(new System.Drawing.Rectangle((int)device.X, (int)device.Y, (int)device.Width, (int)device.Height)));
 			Rect bounds = BoundsFor(screen);
 			return new Rect(area.X - bounds.X, area.Y - bounds.Y, area.Width, area.Height);
 		}
 
 		public static Point MapPointToScreen(Point point, out int screen)
 		{
-			screen = IndexOf(Screen.FromPoint(new System.Drawing.Point((int)point.X, (int)point.Y)));
+			Point device = ToDevice.Transform(point);
+			screen = IndexOf(Screen.FromPoint(new System.Drawing.Point((int)device.X, (int)device.Y)));
 			Rect bounds = BoundsFor(screen);
 			return new Point(point.X - bounds.X, point.Y - bounds.Y);
 		}
@@ -71,6 +76,26 @@ namespace Valdaro.Utils
 		private static Screen ScreenOf(Window window)
 		{
 			return Screen.FromHandle(new WindowInteropHelper(window).Handle);
+		}
+
+		private static Matrix FromDevice
+		{
+			get
+			{
+				PresentationSource source = (Application.Current == null || Application.Current.MainWindow == null)
+					? null : PresentationSource.FromVisual(Application.Current.MainWindow);
+				return (source == null) ? Matrix.Identity : source.CompositionTarget.TransformFromDevice;
+			}
+		}
+
+		private static Matrix ToDevice
+		{
+			get
+			{
+				Matrix m = FromDevice;
+				m.Invert();
+				return m;
+			}
 		}
 
 		private static int IndexOf(Screen screen)

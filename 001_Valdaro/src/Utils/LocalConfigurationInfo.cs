@@ -16,6 +16,16 @@ namespace Valdaro.Utils
             settings.Columns.Add("Value", typeof(string));
         }
 
+        /// <summary>
+        /// The application data folder is made on the first write, so a first start can keep its
+        /// settings.
+        /// </summary>
+        public new void WriteXml(string path)
+        {
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            base.WriteXml(path);
+        }
+
         private DataTable Settings
         {
             get { return Tables["Setting"]; }
