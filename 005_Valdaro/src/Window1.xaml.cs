@@ -1784,7 +1784,8 @@ namespace Valdaro
                 ||  this.CueCatalog.IsEditing()
                 ||  TopMenu.IsKeyboardFocusWithin
                 ||  this.WebLocation.IsKeyboardFocused
-                ||  this.SpeakerNotesFrame.IsKeyboardFocusWithin)
+                ||  this.SpeakerNotesFrame.IsKeyboardFocusWithin
+                ||  this.TwitterFrame.IsKeyboardFocusWithin)
                 return;
 
             InputGestureCollection gestures;

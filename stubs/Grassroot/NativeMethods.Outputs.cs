@@ -39,7 +39,7 @@ namespace GrassrootConnection
 
 	public static unsafe partial class NativeMethods
 	{
-		const int Main = 0;
+		const int Main = 0, Audio = 1;
 		const uint Navigated = 0xC0; // navBusy and navDone: a navigation here begins and ends at once
 
 		class Device
@@ -256,7 +256,7 @@ namespace GrassrootConnection
 
 		/// <summary>
 		/// A cue taken, advanced or reversed (or a sub-cue of it, c, taken) goes on the main output,
-		/// and cue 0 blanks it; a sub-cue move steps the main output. A stage move is ready at once,
+		/// or plays on the audio player when it is a sound, and cue 0 blanks the main output; a sub-cue move steps the main output. A stage move is ready at once,
 		/// and record updates are echoed. The rest asks nothing of an engine that renders nothing
 		/// and runs no other instance in this process to activate.
 		/// </summary>
@@ -273,6 +273,13 @@ namespace GrassrootConnection
 					case EngineMessage.SubcueTaken:
 						Cue cue = FindCue(a, b);
 						if (cue == null && a != 0) return; // an unknown cue is not shown
+						if (cue != null && msg != EngineMessage.SubcueTaken && media.TryGetValue(cue.Media, out Media m) && m.Type == Sound)
+						{
+							Load(devices[Audio], cue, b);
+							devices[Audio].Playing = true;
+							Post(EngineMessage.OutputInfoChanged, Audio, 0);
+							break;
+						}
 						if (cue != null) Post(EngineMessage.DisplayTransitionStarting, a, b);
 						Load(main, cue, b);
 						if (msg == EngineMessage.SubcueTaken) SetPosition(main, (int)c, true);

@@ -42,7 +42,7 @@ namespace GrassrootConnection
 	{
 		public const int FolderAppDataRoot = 0, FolderAppData = 1, FolderShadow = 2, FolderUpdate = 3;
 
-		const uint Picture = 0x04, Presentation = 0x7C, Url = 0x80;
+		const uint Picture = 0x04, Sound = 0x20, Presentation = 0x7C, Url = 0x80;
 
 		class Media { public uint ID, Type, Duration, Refs; public string Path, Copy; public long FileDate; }
 
@@ -66,7 +66,9 @@ namespace GrassrootConnection
 		/// <summary>Guards all engine state; a handler called back on the same thread may re-enter.</summary>
 		static readonly object E = new object();
 		static readonly object database = new object();
-		static uint lastID;
+		// Ids start from the clock, so a new run does not hand out ids whose per-cue settings an
+		// earlier run left in the program's storage.
+		static uint lastID = (uint)(DateTime.UtcNow - new DateTime(2020, 1, 1)).TotalSeconds;
 		static readonly Dictionary<uint, Media> media = new Dictionary<uint, Media>();
 		static readonly SortedDictionary<uint, Playlist> playlists = new SortedDictionary<uint, Playlist>();
 
@@ -74,7 +76,7 @@ namespace GrassrootConnection
 		static readonly Dictionary<uint, string> kinds = new Dictionary<uint, string> {
 			{ Picture, ".jpg.jpeg.png.bmp.gif.tif.tiff.wmf.psd.pct.pic.pict.qif.qti.qtif." },
 			{ 0x2C, ".avi.mpg.mpeg.mp4.m4v.mov.wmv.mkv.flv." },
-			{ 0x20, ".mp3.wav.wma.m4a.aac.mid.midi." },
+			{ Sound, ".mp3.wav.wma.m4a.aac.mid.midi." },
 			{ Presentation, ".ppt.pptx.pps.ppsx." },
 			{ 0x140, ".txt.rtf." },
 			{ 0x10000, ".xls.xlsx.csv." },

@@ -143,6 +143,14 @@ namespace Valdaro.CuesNew
             get { return ""; }
         }
 
+        /// <summary>
+        /// The cue list's columns show a cue as its display string.
+        /// </summary>
+        public override string ToString()
+        {
+            return DisplayString;
+        }
+
         public virtual string FileLocation
         {
             get { return ""; }

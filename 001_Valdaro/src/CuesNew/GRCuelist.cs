@@ -54,27 +54,33 @@ namespace Valdaro.CuesNew
             get { return _catalog.MessageProxy; }
         }
 
+        /// <summary>
+        /// Reads the cues once; a list that several tasks load at the same time is read by one.
+        /// </summary>
         public override void Populate()
         {
-            if (_populated)
+            lock (Collection)
             {
-                return;
+                if (_populated)
+                {
+                    return;
+                }
+                List<CueDTO> cues;
+                try
+                {
+                    cues = Connector.GetCuesInOrder();
+                }
+                catch (PlaylistAccessIncompletePlaylistException e)
+                {
+                    cues = e.PartialList;
+                    IsIncomplete = true;
+                }
+                foreach (CueDTO c in cues)
+                {
+                    Collection.Add(new GRCue(this, c));
+                }
+                _populated = true;
             }
-            List<CueDTO> cues;
-            try
-            {
-                cues = Connector.GetCuesInOrder();
-            }
-            catch (PlaylistAccessIncompletePlaylistException e)
-            {
-                cues = e.PartialList;
-                IsIncomplete = true;
-            }
-            foreach (CueDTO c in cues)
-            {
-                Collection.Add(new GRCue(this, c));
-            }
-            _populated = true;
         }
 
         public override void Rename(string newName)

@@ -11,22 +11,12 @@ namespace Valdaro.CuesNew
     {
         private GRCue _parent;
         private uint _number;
-        private SubCueDTO _subCue;
 
         internal GRSubCue(GRCue parent, uint number, SubCueDTO subCue)
             : base(parent.Cuelist)
         {
             _parent = parent;
             _number = number;
-            _subCue = subCue;
-        }
-
-        /// <summary>
-        /// The picture of the sub-cue that the sub-cue lists show.
-        /// </summary>
-        public string ThumbPath
-        {
-            get { return _subCue.ThumbPath; }
         }
 
         /// <summary>
@@ -44,6 +34,7 @@ namespace Valdaro.CuesNew
             {
                 GRCueStorage.SetSpeakerNotes(_parent.CuelistID, _parent.CueID, (int)_number - 1, value);
                 OnPropertyChanged(new PropertyChangedEventArgs("SpeakerNotes"));
+                _parent.OnPropertyChanged(new PropertyChangedEventArgs("SubCueSpeakerNotes"));
             }
         }
 
