@@ -1,6 +1,6 @@
 using System.Windows;
-using System.Windows.Media;
 using Valdaro.Output;
+using Valdaro.Utils;
 
 namespace Valdaro
 {
@@ -31,13 +31,11 @@ namespace Valdaro
         /// </summary>
         public void MakeActive(System.Drawing.Rectangle bounds)
         {
-            Matrix fromDevice = PresentationSource.FromVisual(MainWindow).CompositionTarget.TransformFromDevice;
-            Point topLeft = fromDevice.Transform(new Point(bounds.Left, bounds.Top));
-            Point bottomRight = fromDevice.Transform(new Point(bounds.Right, bounds.Bottom));
-            Left = topLeft.X;
-            Top = topLeft.Y;
-            Width = bottomRight.X - topLeft.X;
-            Height = bottomRight.Y - topLeft.Y;
+            Rect area = ScreenInfo.FromDeviceBounds(bounds);
+            Left = area.Left;
+            Top = area.Top;
+            Width = area.Width;
+            Height = area.Height;
             Show();
             Activate();
         }

@@ -247,10 +247,11 @@ namespace GrassrootConnection
 			return true;
 		}
 
+		/// <summary>The program's own folders (Valdaro.Utils.FileLocator), made when asked for.</summary>
 		static string Folder(int folder)
 		{
 			string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Valdaro");
-			string path = Path.Combine(root, new[] { "", "Data", "Shadow", "Update" }[folder]);
+			string path = Path.Combine(root, new[] { "", "Data", "Media", "Updates" }[folder]);
 			Directory.CreateDirectory(path);
 			return path;
 		}

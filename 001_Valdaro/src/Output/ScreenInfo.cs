@@ -25,7 +25,14 @@ namespace Valdaro.Utils
 		public static Rect BoundsFor(int screen)
 		{
 			Screen[] screens = Screen.AllScreens;
-			System.Drawing.Rectangle r = (screen >= 0 && screen < screens.Length) ? screens[screen].Bounds : Screen.PrimaryScreen.Bounds;
+			return FromDeviceBounds((screen >= 0 && screen < screens.Length) ? screens[screen].Bounds : Screen.PrimaryScreen.Bounds);
+		}
+
+		/// <summary>
+		/// Screen bounds, in device pixels, in WPF units.
+		/// </summary>
+		public static Rect FromDeviceBounds(System.Drawing.Rectangle r)
+		{
 			return Rect.Transform(new Rect(r.X, r.Y, r.Width, r.Height), FromDevice);
 		}
 
