@@ -91,6 +91,7 @@ namespace Valdaro
 
         private void RenewNowButton_Click(object sender, RoutedEventArgs e)
         {
+            Utils.ValdaroCommands.BuyNowCmd.Execute(null, MainWindow);
         }
     }
 }

@@ -287,6 +287,7 @@ namespace Valdaro
 
         private void RegisterNowButton_Click(object sender, RoutedEventArgs e)
         {
+            OnReRegister();
         }
 
         private void RenewNowButton_Click(object sender, RoutedEventArgs e)
