@@ -19,6 +19,7 @@ namespace Valdaro
             // MainWindow must be set before the cover is made, which reads it.
             MainWindow = mainWindow;
             cover = new CoverStageWindow(this);
+            PreviewKeyDown += MainWindow.Window_PreviewKeyDown;
         }
 
         public Window1 MainWindow { get; private set; }

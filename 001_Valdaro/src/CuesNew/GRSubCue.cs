@@ -19,6 +19,11 @@ namespace Valdaro.CuesNew
             _number = number;
         }
 
+        public override string DisplayString
+        {
+            get { return _number.ToString(); }
+        }
+
         /// <summary>
         /// A sub-cue has no record of its own; it stands for its cue.
         /// </summary>
