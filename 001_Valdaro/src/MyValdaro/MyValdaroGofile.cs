@@ -22,6 +22,12 @@ namespace Valdaro.MyValdaro {
 			Title = gofile.Title;
 		}
 
+		public string Description {
+			get {
+				return _gofile.Description;
+			}
+		}
+
 		public string Name {
 			get {
 				return _gofile.Name;
@@ -37,6 +43,18 @@ namespace Valdaro.MyValdaro {
 		public long Size {
 			get {
 				return _gofile.Size;
+			}
+		}
+
+		public System.DateTime Date {
+			get {
+				return _gofile.Date;
+			}
+		}
+
+		public string DisplayName {
+			get {
+				return _gofile.DisplayName;
 			}
 		}
 
