@@ -190,11 +190,12 @@ namespace Valdaro.Tests
 			TOutputProxy main = new TOutputProxy(TOutputProxy.MainOutputType);
 			main.Navigate("http://localhost/a");
 			main.Navigate("http://localhost/b");
-			Assert.Equal("http://localhost/b", main.GetInfo().CurrentURL);
 			Assert.Equal(Status.backwardHistory | Status.navBusy | Status.navDone, main.GetInfo().Status);
+			Assert.Equal(Status.backwardHistory, main.GetInfo().Status);
+			Assert.Equal("http://localhost/b", main.GetInfo().CurrentURL);
 			main.NavigateBackward();
-			Assert.Equal("http://localhost/a", main.GetInfo().CurrentURL);
 			Assert.Equal(Status.forwardHistory | Status.navBusy | Status.navDone, main.GetInfo().Status);
+			Assert.Equal("http://localhost/a", main.GetInfo().CurrentURL);
 			main.NavigateForward();
 			Assert.Equal("http://localhost/b", main.GetInfo().CurrentURL);
 		}

@@ -88,8 +88,10 @@ namespace GrassrootConnection
 			{
 				Device d = devices[o->Type];
 				*info = default(TOutputInfo);
-				// playing 0x01, forwardHistory 0x10, backwardHistory 0x20, and the navigation bits
+				// playing 0x01, forwardHistory 0x10, backwardHistory 0x20, and the navigation bits,
+				// reported once for each navigation
 				info->Status = (d.Playing ? 0x01u : 0) | (d.Forward.Count > 0 ? 0x10u : 0) | (d.Back.Count > 0 ? 0x20u : 0) | d.Nav;
+				d.Nav = 0;
 				info->CueID = d.Cue;
 				info->PlaylistID = d.Playlist;
 				info->MediaID = d.Media;
@@ -201,7 +203,7 @@ namespace GrassrootConnection
 			d.Nav = Navigated;
 		}
 
-		/// <summary>Puts a cue (null: none) on a device, paused at its mark in; a web address opens its page.</summary>
+		/// <summary>Puts a cue (null: none) on a device, paused at its mark in (slides count from 1); a web address opens its page.</summary>
 		static void Load(Device d, Cue c, uint playlistID)
 		{
 			c = c ?? new Cue();
@@ -213,13 +215,13 @@ namespace GrassrootConnection
 			d.ThumbLoc = c.ThumbLoc;
 			d.Volume = c.Volume;
 			d.Loop = c.Loop;
-			d.Position = c.MarkIn;
+			d.Position = media.TryGetValue(c.Media, out Media m) && m.Type == Presentation ? Math.Max(1, c.MarkIn) : c.MarkIn;
 			d.Playing = false;
 			d.Url = "";
 			d.Nav = 0;
 			d.Back.Clear();
 			d.Forward.Clear();
-			if (media.TryGetValue(c.Media, out Media m) && m.Type == Url) Navigate(d, m.Path);
+			if (m != null && m.Type == Url) Navigate(d, m.Path);
 		}
 
 		/// <summary>In media scope anywhere in the media, else within the cue's marks; a known duration ends both.</summary>
