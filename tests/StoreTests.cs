@@ -52,6 +52,10 @@ namespace Valdaro.Tests
 			connector.RegisterClient(email, out machineId);
 			Assert.True(connector.VerifyUnauthenticatedClient(email, machineId));
 
+			// Signing up (Register in the main window) completes the account with its password.
+			connector.RegisterClient(email, "secret12", "A Name", "555 0100", "Company", machineId, out machineId);
+			Assert.False(connector.VerifyUnauthenticatedClient(email, machineId));
+
 			Assert.Empty(connector.RegisterClient(null, out anonymousId));
 			Assert.NotEqual(machineId, anonymousId);
 			Assert.Throws<ValdaroStoreInvalidCredentialsException>(() => connector.VerifyUnauthenticatedClient(email, anonymousId));

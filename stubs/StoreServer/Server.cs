@@ -18,6 +18,7 @@ namespace StoreServer
         {
             internal string EMail;
             internal string Password;
+            internal string Name;
         }
 
         private class Release
@@ -170,7 +171,8 @@ namespace StoreServer
         /// <summary>
         /// A new e-mail address opens an account; a known one must give its password, if the
         /// account has one, and cannot be signed up again (a sign-up sends a name). The machine
-        /// keeps its ID when it had one from this store.
+        /// keeps its ID when it had one from this store. An account registered without name and
+        /// password is completed instead: it keeps the name and password of the sign-up.
         /// </summary>
         private string RegisterClient(System.Collections.Specialized.NameValueCollection query)
         {
@@ -188,7 +190,12 @@ namespace StoreServer
                 {
                     if (query["name"] != null)
                     {
-                        return Reply("REG", 7);
+                        if (account.Name != null || account.Password != null)
+                        {
+                            return Reply("REG", 7);
+                        }
+                        account.Name = query["name"];
+                        account.Password = password;
                     }
                     if (account.Password != null && password == null)
                     {
@@ -201,7 +208,7 @@ namespace StoreServer
                 }
                 else
                 {
-                    account = new Account { EMail = email, Password = password };
+                    account = new Account { EMail = email, Password = password, Name = query["name"] };
                     _accounts.Add(email, account);
                 }
             }
