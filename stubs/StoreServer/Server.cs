@@ -4,6 +4,7 @@
 // with SessionManager's headers (X-SessionID, X-ClientResult: "code message"). It keeps the
 // accounts and machines it registered in memory. It grants no licence: every session start is
 // refused with a non-zero X-ClientResult and no package, and no features are ever returned.
+// Main runs it as a program of its own, so that Valdaro.exe can be started against it.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -42,6 +43,20 @@ namespace StoreServer
 
         private readonly HttpListener _listener = new HttpListener();
         private Thread _thread;
+
+        /// <summary>
+        /// Serves at the address given as the argument, or at the one 005's App.config gives the
+        /// program, until Enter.
+        /// </summary>
+        public static void Main(string[] args)
+        {
+            using (Server server = new Server(args.Length > 0 ? args[0] : "http://localhost:47620"))
+            {
+                server.Start();
+                Console.WriteLine(server.BaseUrl);
+                Console.ReadLine();
+            }
+        }
 
         /// <summary>
         /// baseUrl is the store address the program is given, such as http://localhost:PORT.
