@@ -4,6 +4,7 @@
 // with SessionManager's headers (X-SessionID, X-ClientResult: "code message"). It keeps the
 // accounts and machines it registered in memory. It grants no licence: every session start is
 // refused with a non-zero X-ClientResult and no package, and no features are ever returned.
+// Main runs it as a program of its own, so that Valdaro.exe can be started against it.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -18,6 +19,7 @@ namespace StoreServer
         {
             internal string EMail;
             internal string Password;
+            internal string Name;
         }
 
         private class Release
@@ -41,6 +43,20 @@ namespace StoreServer
 
         private readonly HttpListener _listener = new HttpListener();
         private Thread _thread;
+
+        /// <summary>
+        /// Serves at the address given as the argument, or at the one 005's App.config gives the
+        /// program, until Enter.
+        /// </summary>
+        public static void Main(string[] args)
+        {
+            using (Server server = new Server(args.Length > 0 ? args[0] : "http://localhost:47620"))
+            {
+                server.Start();
+                Console.WriteLine(server.BaseUrl);
+                Console.ReadLine();
+            }
+        }
 
         /// <summary>
         /// baseUrl is the store address the program is given, such as http://localhost:PORT.
@@ -170,7 +186,8 @@ namespace StoreServer
         /// <summary>
         /// A new e-mail address opens an account; a known one must give its password, if the
         /// account has one, and cannot be signed up again (a sign-up sends a name). The machine
-        /// keeps its ID when it had one from this store.
+        /// keeps its ID when it had one from this store. An account registered without name and
+        /// password is completed instead: it keeps the name and password of the sign-up.
         /// </summary>
         private string RegisterClient(System.Collections.Specialized.NameValueCollection query)
         {
@@ -188,7 +205,12 @@ namespace StoreServer
                 {
                     if (query["name"] != null)
                     {
-                        return Reply("REG", 7);
+                        if (account.Name != null || account.Password != null)
+                        {
+                            return Reply("REG", 7);
+                        }
+                        account.Name = query["name"];
+                        account.Password = password;
                     }
                     if (account.Password != null && password == null)
                     {
@@ -201,7 +223,7 @@ namespace StoreServer
                 }
                 else
                 {
-                    account = new Account { EMail = email, Password = password };
+                    account = new Account { EMail = email, Password = password, Name = query["name"] };
                     _accounts.Add(email, account);
                 }
             }
