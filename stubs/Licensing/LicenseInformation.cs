@@ -2,7 +2,7 @@
 // (DalsaZo.Licensing.Objects.LicenseInformation): the licence as XML, one table each for the
 // products, features and brandings and one row for the e-mail and the register prompts. It reads
 // and writes that XML for real. The product's signing key is not in this build, so VerifySign
-// refuses every licence and Sign makes no signature.
+// refuses every licence and Sign throws.
 using System;
 using System.Collections.Generic;
 using System.Data;
