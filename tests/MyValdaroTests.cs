@@ -80,9 +80,10 @@ namespace Valdaro.Tests
 		}
 
 		// The gofile list for user "ann" is served at /xml/HEX616E6E/<password> (MyValdaRo's path
-		// starts with "//"); each password picks a reply.
+		// starts with "//"; the password is one escaped path segment); each password picks a reply.
 		[Theory]
 		[InlineData("good", "")]
+		[InlineData("pass/w%41rd", "")]
 		[InlineData("wrong", "InvalidMyValdaroCredentialsException")]
 		[InlineData("broken", "MyValdaroDataException")]
 		[InlineData("badsize", "MyValdaroDataException")]
@@ -90,6 +91,7 @@ namespace Valdaro.Tests
 		{
 			var replies = new Dictionary<string, string> {
 				{ "good", "<gofiles>" + Gofile(1, "A", "null", "ann") + "</gofiles>" },
+				{ "pass/w%41rd", "<gofiles>" + Gofile(1, "A", "null", "ann") + "</gofiles>" },
 				{ "broken", "<gofiles><gofile>" },
 				{ "badsize", "<gofiles>" + Gofile(1, "A", "null", "ann").Replace("2048", "big") + "</gofiles>" },
 			};
@@ -103,7 +105,7 @@ namespace Valdaro.Tests
 				{
 					var context = listener.GetContext();
 					string reply;
-					if (context.Request.Url.AbsolutePath.EndsWith("/xml/HEX616E6E/" + password) && replies.TryGetValue(password, out reply))
+					if (context.Request.RawUrl.EndsWith("/xml/HEX616E6E/" + Uri.EscapeDataString(password)) && replies.TryGetValue(password, out reply))
 					{
 						byte[] body = Encoding.UTF8.GetBytes(reply);
 						context.Response.OutputStream.Write(body, 0, body.Length);
@@ -120,6 +122,60 @@ namespace Valdaro.Tests
 			finally
 			{
 				listener.Close();
+			}
+		}
+
+		class UploadProgress : Valdaro.Utils.IBackgroundTaskProgress
+		{
+			public string Status { get; set; }
+			public int Progress { get; set; }
+			public bool CancelPending { get { return false; } }
+			public bool Cancelled { get; set; }
+		}
+
+		// A gofile upload posts its fields and file as a form; three in a row, the first and last
+		// without a file (an empty file name), as the portal receives them.
+		[Fact]
+		public void UploadsPostTheirFieldsAndFile()
+		{
+			string file = System.IO.Path.GetTempFileName();
+			File.WriteAllText(file, "playlist");
+			var listener = new HttpListener();
+			listener.Prefixes.Add(Valdaro.Utils.FPConfiguration.MyValdaroUrl() + "/");
+			listener.Start();
+			try
+			{
+				var bodies = new List<string>();
+				var server = new Thread(() =>
+				{
+					for (int i = 0; i < 3; i++)
+					{
+						var context = listener.GetContext();
+						string boundary = context.Request.ContentType.Split('=')[1];
+						bodies.Add(new StreamReader(context.Request.InputStream).ReadToEnd().Replace(boundary, "B"));
+						context.Response.Close();
+					}
+				});
+				server.Start();
+				var fields = new Dictionary<string, string> { { "uname", "ann" } };
+				var progress = new UploadProgress();
+				foreach (string name in new[] { "", file, "" })
+				{
+					progress.Progress = 0;
+					new Valdaro.Utils.WebUploader().UploadPostAsync(new Uri(Valdaro.Utils.FPConfiguration.MyValdaroUrl() + "/upload"), name, "new_file", fields, progress);
+					Assert.Equal(100, progress.Progress);
+				}
+				server.Join();
+				string field = "--B\r\nContent-Disposition: form-data; name=\"uname\"\r\n\r\nann\r\n";
+				Assert.Equal(field + "--B--\r\n", bodies[0]);
+				Assert.Equal(field + "--B\r\nContent-Disposition: form-data; name=\"new_file\"; filename=\"" + System.IO.Path.GetFileName(file)
+					+ "\"\r\nContent-Type: application/octet-stream\r\n\r\nplaylist\r\n--B--\r\n", bodies[1]);
+				Assert.Equal(bodies[0], bodies[2]);
+			}
+			finally
+			{
+				listener.Close();
+				File.Delete(file);
 			}
 		}
 	}

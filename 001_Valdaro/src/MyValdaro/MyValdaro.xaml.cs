@@ -341,7 +341,7 @@ namespace Valdaro.MyValdaro {
                     uri.Path += @"/xml/everyone/";
                 }
                 else {
-                    uri.Path += @"/xml/" + EncodeUsername(userName) + "/" + password;
+                    uri.Path += @"/xml/" + EncodeUsername(userName) + "/" + Uri.EscapeDataString(password);
                 }
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri.Uri);
@@ -397,7 +397,7 @@ namespace Valdaro.MyValdaro {
                 }
                 else {
                     UriBuilder uri = new UriBuilder(FPConfiguration.MyValdaroUrl());
-                    uri.Path += @"/xmlaccess/" + EncodeUsername(userName) + "/" + password;
+                    uri.Path += @"/xmlaccess/" + EncodeUsername(userName) + "/" + Uri.EscapeDataString(password);
 
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri.Uri);
                     request.Proxy.Credentials = CredentialCache.DefaultCredentials;
@@ -505,7 +505,7 @@ namespace Valdaro.MyValdaro {
 
         private Uri GetDownloadURL(MyValdaroGofile gf) {
             if (IsLoggedIn) {
-                return new Uri(gf.Link + EncodeUsername(UserName) + @"/" + Password + @"/" + gf.Name);
+                return new Uri(gf.Link + EncodeUsername(UserName) + @"/" + Uri.EscapeDataString(Password) + @"/" + gf.Name);
             }
             else {
                 return new Uri(gf.Link + gf.Name);

@@ -31,6 +31,8 @@ namespace Valdaro.Utils
                 {
                     throw new ArgumentNullException("fileName");
                 }
+                // An empty name posts the fields alone.
+                fileName = null;
             }
 
             if (fileName != null)
@@ -104,17 +106,18 @@ namespace Valdaro.Utils
                     stream.Write(boundaryBytes, 0, boundaryBytes.Length);
                     stream.Close();
 
-                    HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-
-                    // Only 200 and 302 count as success. Progress is set to 100 only after the
-                    // server responds, not when the file bytes are sent.
-                    if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Found)
+                    using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
                     {
-                        progress.Progress = 100;
-                    }
-                    else
-                    {
-                        throw new Exception("Upload incomplete");
+                        // Only 200 and 302 count as success. Progress is set to 100 only after the
+                        // server responds, not when the file bytes are sent.
+                        if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Found)
+                        {
+                            progress.Progress = 100;
+                        }
+                        else
+                        {
+                            throw new Exception("Upload incomplete");
+                        }
                     }
                 }
             }
@@ -171,7 +174,9 @@ namespace Valdaro.Utils
 
             length += formHeaderBytes.Length;
 
-            boundaryBytes = Encoding.ASCII.GetBytes("\r\n--" + boundaryNumber + "--\r\n");
+            // The line break before the closing delimiter ends the file part; a field part already
+            // ends with its own.
+            boundaryBytes = Encoding.ASCII.GetBytes((fileName != null ? "\r\n" : "") + "--" + boundaryNumber + "--\r\n");
             length += boundaryBytes.Length;
 
             contentLength = length;
