@@ -44,7 +44,8 @@ namespace Valdaro.Tests
 			void End(string outcome, IStatusReporter reporter)
 			{
 				Outcome = outcome;
-				StatusAtEnd = reporter.Status + " " + reporter.Progress + " " + reporter.CanCancel;
+				if (reporter != null)
+					StatusAtEnd = reporter.Status + " " + reporter.Progress + " " + reporter.CanCancel;
 				Ended.Set();
 			}
 
@@ -92,6 +93,12 @@ namespace Valdaro.Tests
 			Assert.True(task.Ended.WaitOne(5000));
 			Assert.Equal("cancelled", task.Outcome);
 			Assert.Equal("Cancelled 100 False", task.StatusAtEnd);
+
+			// A task scheduled while no status reporter is set still runs.
+			BackgroundTaskManager.SetStatusReporter(null);
+			task = Run(null, progress => { });
+			Assert.True(task.Ended.WaitOne(5000));
+			Assert.Equal("complete", task.Outcome);
 		}
 	}
 }

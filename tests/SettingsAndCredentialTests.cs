@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows;
 using Valdaro.Interfaces;
 using Valdaro.Utils;
@@ -13,33 +15,43 @@ namespace Valdaro.Tests
 	/// </summary>
 	public class SettingsAndCredentialTests
 	{
+		// Under a culture whose decimal separator is a comma.
 		[Fact]
 		public void SettingsAreWrittenToConfigXmlAndReadBack()
 		{
-			using (TempAppData folder = new TempAppData())
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
 			{
-				LocalConfigurationStore settings = new LocalConfigurationStore(folder);
-				Assert.True(settings.FirstTime);
-				Assert.Equal(5, settings.AutoPlayInterval);
-				Assert.Equal(Rect.Empty, settings.WindowSize);
-				Assert.Null(settings.LookAndFeel);
-				Assert.Equal("", settings.LastOpenPlaylist);
+				using (TempAppData folder = new TempAppData())
+				{
+					LocalConfigurationStore settings = new LocalConfigurationStore(folder);
+					Assert.True(settings.FirstTime);
+					Assert.Equal(5, settings.AutoPlayInterval);
+					Assert.Equal(Rect.Empty, settings.WindowSize);
+					Assert.Null(settings.LookAndFeel);
+					Assert.Equal("", settings.LastOpenPlaylist);
 
-				settings.FirstTime = false;
-				settings.AutoPlayInterval = 12;
-				settings.WindowSize = new Rect(10, 20, 800, 600.5);
-				settings.LookAndFeel = "ValdaroPro";
-				settings.TwitterSearch = "<a & 'b'>";
-				settings.NotifyLicenseAvailability = false;
+					settings.FirstTime = false;
+					settings.AutoPlayInterval = 12;
+					settings.WindowSize = new Rect(10, 20, 800, 600.5);
+					settings.LookAndFeel = "ValdaroPro";
+					settings.TwitterSearch = "<a & 'b'>";
+					settings.NotifyLicenseAvailability = false;
 
-				LocalConfigurationStore reread = new LocalConfigurationStore(folder);
-				Assert.False(reread.FirstTime);
-				Assert.Equal(12, reread.AutoPlayInterval);
-				Assert.Equal(new Rect(10, 20, 800, 600.5), reread.WindowSize);
-				Assert.Equal("ValdaroPro", reread.LookAndFeel);
-				Assert.Equal("<a & 'b'>", reread.TwitterSearch);
-				Assert.False(reread.NotifyLicenseAvailability);
-				Assert.True(reread.ShowInitialHelp);
+					LocalConfigurationStore reread = new LocalConfigurationStore(folder);
+					Assert.False(reread.FirstTime);
+					Assert.Equal(12, reread.AutoPlayInterval);
+					Assert.Equal(new Rect(10, 20, 800, 600.5), reread.WindowSize);
+					Assert.Equal("ValdaroPro", reread.LookAndFeel);
+					Assert.Equal("<a & 'b'>", reread.TwitterSearch);
+					Assert.False(reread.NotifyLicenseAvailability);
+					Assert.True(reread.ShowInitialHelp);
+				}
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
 			}
 		}
 
@@ -48,6 +60,12 @@ namespace Valdaro.Tests
 		{
 			using (TempAppData folder = new TempAppData())
 			{
+				// A file that another writer holds for a moment is read once it is free.
+				new LocalConfigurationStore(folder).AutoPlay = true;
+				FileStream held = File.Open(folder.File("config.xml"), FileMode.Open, FileAccess.ReadWrite, FileShare.None);
+				new Thread(() => { Thread.Sleep(300); held.Close(); }).Start();
+				Assert.True(new LocalConfigurationStore(folder).AutoPlay);
+
 				File.WriteAllText(folder.File("config.xml"), "<Configuration><Setting><Name>AutoPlay");
 				LocalConfigurationStore settings = new LocalConfigurationStore(folder);
 				Assert.False(settings.AutoPlay);

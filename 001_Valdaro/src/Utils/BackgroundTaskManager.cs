@@ -112,7 +112,10 @@ namespace Valdaro.Utils
 
         void theWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            theReporter.CanCancel = false;
+            if (theReporter != null)
+            {
+                theReporter.CanCancel = false;
+            }
             if (e.Cancelled)
             {
                 this.OnUpdateStatus("Cancelled", 100);
@@ -142,7 +145,10 @@ namespace Valdaro.Utils
                 currentTask = task;
             }
 
-            theReporter.CanCancel = true;
+            if (theReporter != null)
+            {
+                theReporter.CanCancel = true;
+            }
             theWorker.RunWorkerAsync();
 
             return true;

@@ -82,25 +82,34 @@ namespace Valdaro.Utils
                 {
                     _dict = new LocalConfigurationInfo();
                 }
-            }
 
-            return _dict;
+                // Read under the lock, as the watcher may clear the cache as soon as it is free.
+                return _dict;
+            }
         }
 
         /// <summary>
         /// A missing, unreadable or malformed file gives an empty dictionary instead of an
-        /// exception. Every setting then falls back to its default.
+        /// exception. Every setting then falls back to its default. A file that another writer
+        /// holds or has only partly written is read again for up to a second first, since the
+        /// next setter saves the empty dictionary over it.
         /// </summary>
         private LocalConfigurationInfo ReadXML(string configurationFileName)
         {
             LocalConfigurationInfo dict = new LocalConfigurationInfo();
 
-            try
+            for (int attempt = 0; attempt < 10; attempt++)
             {
-                dict.ReadXml(configurationFileName);
-            }
-            catch (Exception)
-            {
+                try
+                {
+                    dict.ReadXml(configurationFileName);
+                    break;
+                }
+                catch (Exception)
+                {
+                    dict = new LocalConfigurationInfo();
+                    System.Threading.Thread.Sleep(100);
+                }
             }
 
             return dict;
@@ -279,13 +288,13 @@ namespace Valdaro.Utils
         }
 
         /// <summary>
-        /// This stores Rect.ToString, which is the text Rect.Parse reads back. An empty rect is
-        /// stored as "Empty".
+        /// This stores Rect.ToString in the invariant culture, which is the text Rect.Parse reads
+        /// back. An empty rect is stored as "Empty".
         /// </summary>
         private void SaveRectValue(string name, System.Windows.Rect value)
         {
             var dict = GetData();
-            dict.SetValue(name, value.ToString());
+            dict.SetValue(name, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
             SaveData(dict);
         }
 
