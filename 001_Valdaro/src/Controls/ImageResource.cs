@@ -25,6 +25,12 @@ namespace Valdaro.Controls
         private static void OnResourceSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             Bitmap newBitmap = (Bitmap)e.NewValue;
+            // A cleared bitmap clears the image.
+            if (newBitmap == null)
+            {
+                (d as ImageResource).Source = null;
+                return;
+            }
             MemoryStream stream = new MemoryStream();
             // PNG keeps the alpha channel, and PreservePixelFormat stops the decoder from
             // converting it. The stream stays open because Default caching may read it after this

@@ -50,8 +50,9 @@ namespace Valdaro.Controls
 
         /// <summary>
         /// Cycles focus within the button row, so Tab or arrow keys never leave the cover while it
-        /// is visible. Leaving the first button goes to the last, and leaving the last goes to the
-        /// first. Focus from any non-button source is pulled back to the first button.
+        /// is visible. Moving between the buttons is left alone. Leaving the row from the first
+        /// button goes to the last, and from the last goes to the first. Focus leaving from a
+        /// middle button or any non-button source is pulled back to the first button.
         /// </summary>
         private void KeyboardFocusHandler(Object source)
         {
@@ -69,11 +70,16 @@ namespace Valdaro.Controls
             Button btn = source as Button;
             if (btn != null)
             {
+                // Focus has already moved on when the button reports losing it, so ordinary
+                // tabbing to another button of the row is left alone.
+                if (ButtonGroup.Children.Contains(Keyboard.FocusedElement as UIElement))
+                {
+                    return;
+                }
                 if (ButtonGroup.Children.Count > 0)
                 {
                     // This compares with the button that just lost focus, not the one gaining it.
-                    // Middle buttons fall through to the return below, so ordinary tabbing between
-                    // them is left alone.
+                    // A middle button falls through to the first button below.
                     if (btn == ButtonGroup.Children[0])
                     {
                         ButtonGroup.Children[ButtonGroup.Children.Count - 1].Focus();
@@ -85,7 +91,6 @@ namespace Valdaro.Controls
                         return;
                     }
                 }
-                return;
             }
 
             if (ButtonGroup.Children.Count > 0)

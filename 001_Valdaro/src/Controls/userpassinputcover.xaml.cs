@@ -190,6 +190,8 @@ namespace Valdaro.Controls
       {
         this.ErrorValue = e.ValidationFailureText;
         this.HasError = true;
+        // A disabled box cannot take focus, so it is enabled first.
+        UserEditBox.IsEnabled = true;
         UserEditBox.Focus();
       }
 

@@ -37,9 +37,9 @@ namespace Valdaro.CuesNew
 			this.Thumbloc = cue.ThumbLoc;
 			this.MarkIn = cue.MarkIn;
 			this.MarkOut = cue.MarkOut;
-			// Computed from the raw DTO values before any media lookup, so a MarkOut of -1 gives a
-			// negative duration here, e.g. 0 - (-1) would not apply but 10 - (-1) = 11; Refresh
-			// may later replace MarkOut, but this value is not recomputed.
+			// Computed from the raw DTO values before any media lookup; the MarkIn and MarkOut
+			// setters compute it again whenever Refresh replaces a mark, e.g. a MarkOut of -1 once
+			// the duration is known.
 			this.PlayDuration = this.MarkOut - this.MarkIn;
 			this.ThumbPath = cue.ThumbPath;
 			this.Volume = cue.Volume;
@@ -138,6 +138,7 @@ namespace Valdaro.CuesNew
 			get { return _markIn; }
 			protected set {
 				_markIn = value;
+				PlayDuration = _markOut - _markIn;
 				OnPropertyChanged(new PropertyChangedEventArgs("MarkIn"));
 			}
 		}
@@ -154,6 +155,7 @@ namespace Valdaro.CuesNew
 					_markOut = (int)this.Duration - 1;
 				}
 				else _markOut = value;
+				PlayDuration = _markOut - _markIn;
 				OnPropertyChanged(new PropertyChangedEventArgs("MarkOut"));
 			}
 		}
@@ -469,11 +471,11 @@ namespace Valdaro.CuesNew
 
 		private ImageSource AnyThumbnail(bool active)
 		{
-			// Decoded once and cached until RefreshThumbnail clears it; ThumbPath must not be null
-			// here or Trim throws.
+			// Decoded once and cached until RefreshThumbnail clears it; a cue without a thumbnail
+			// path gets the placeholder.
 			if (_thumbnail == null)
 			{
-				if (ThumbPath.Trim().Length != 0)
+				if (ThumbPath != null && ThumbPath.Trim().Length != 0)
 				{
 					try
 					{

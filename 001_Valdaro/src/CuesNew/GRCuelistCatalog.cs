@@ -43,10 +43,11 @@ namespace Valdaro.CuesNew
                     //ignore errors
                 }
 
-                // Assigned before loading so each GRCuelist can be built with the catalog as its
-                // owner.
-                _list = new GRCuelistCatalog(conn, systemMessages);
+                // The playlists are read first, so a failed read leaves no empty catalog behind and
+                // the next call tries again. The catalog is assigned before the lists are added so
+                // each GRCuelist can be built with the catalog as its owner.
                 List<DTO.CuelistDTO> playlists = conn.GetCuelists();
+                _list = new GRCuelistCatalog(conn, systemMessages);
                 foreach (DTO.CuelistDTO playlist in playlists)
                 {
                     // The records already exist in the database, so these are added to the

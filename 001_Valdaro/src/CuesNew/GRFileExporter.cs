@@ -177,7 +177,7 @@ namespace Valdaro.CuesNew
 				// Zips only the top level of the temp folder, with no recursion and no file
 				// filter.
 				fz.CreateZip(_fileName, GetExportTempPath(), false, "");
-				SetProgress(100);
+				_progress.Progress = 100;
 
 				if (notCopied.Count > 0)
 				{
@@ -316,7 +316,7 @@ namespace Valdaro.CuesNew
 
 		private void SetProgress(long p)
 		{
-			// Clamped to 1–99 so only the explicit final call reports completion.
+			// Clamped to 1–99 so only the explicit final assignment of 100 reports completion.
 			_progress.Progress = Math.Min(Math.Max((int)p, 1), 99);
 		}
 	}

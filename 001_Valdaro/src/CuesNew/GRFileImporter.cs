@@ -232,6 +232,8 @@ namespace Valdaro.CuesNew
                 // reports 4*100/5 = 80.
                 int stepsMax = ep.Media.Count + 1;
                 int stepsCount = 0;
+                // The rows whose ID was replaced by a record that CreateRecord made here.
+                List<ExternalPlaylist.MediaRow> created = new List<ExternalPlaylist.MediaRow>();
 
                 try
                 {
@@ -261,6 +263,7 @@ namespace Valdaro.CuesNew
                                     // Overwriting the row ID with the new media ID lets the cue
                                     // rows' MediaID refer to the imported record.
                                     r.ID = (int)media.ID;
+                                    created.Add(r);
                                 }
                                 else
                                     throw new GRFileImportException("Unable to insert file " + r.FileName);
@@ -335,8 +338,8 @@ namespace Valdaro.CuesNew
                 {
                     // This runs on success, failure and cancellation. It releases the reference
                     // that CreateRecord took for each extracted file row that received an ID. URL
-                    // rows are not released here.
-                    foreach (ExternalPlaylist.MediaRow r in ep.Media)
+                    // rows, and file rows that kept the manifest's ID, are not released here.
+                    foreach (ExternalPlaylist.MediaRow r in created)
                     {
                         if (!r.IsFileNameNull() && r.ID > 0)
                             _catalog.MWProxy.DecrementRefCount((System.UInt32)r.ID);

@@ -40,6 +40,10 @@ namespace Valdaro.CuesNew
 		public void CancelChanges()
 		{
 			(VideoPrepOutput as IVideoPrepOutput).CloseCue(false);
+			// The cancelled edits are dropped, so the copy reads through to the base values again.
+			_MarkIn = _MarkOut = _Thumbloc = _Volume = null;
+			_Loop = null;
+			_thumbPath = null;
 			_isModified = false;
 		}
 

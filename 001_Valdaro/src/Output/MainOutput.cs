@@ -38,9 +38,10 @@ namespace Valdaro.Output
 		public MainOutput(ISystemMessages msgs)
 			: base(msgs)
 		{
-			// False is also the registered default, so this raises no change callback and sends no
-			// SetLoop.
-			LoopMode = false;
+			// The base constructor's first update has already taken LoopMode from the output; false,
+			// the registered default, is set only where no update did, so no SetLoop is sent.
+			if (ReadLocalValue(LoopModeProperty) == DependencyProperty.UnsetValue)
+				LoopMode = false;
 		}
 
 		protected override void implUpdateInfo(OutputDTO oDTO, bool setAll)

@@ -378,6 +378,12 @@ namespace Valdaro.Utils
                         // A doubled quote is one literal quote, the reverse of Quote.
                         newString.Append('\'');
                         pos += 2;
+
+                        // The closing quote must still follow it.
+                        if (pos == paramString.Length)
+                        {
+                            throw new FormatException();
+                        }
                     }
                     // final quote (single character)
                     else

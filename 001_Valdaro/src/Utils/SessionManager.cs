@@ -89,6 +89,11 @@ namespace Valdaro.Utils
                     bool ok = StartSessionAsync();
                     if (!ok)
                     {
+                        // A restart asked for while the start was pending begins the next pass.
+                        if (continueSession)
+                        {
+                            continue;
+                        }
                         return;
                     }
                     // WaitOne returns true when End or Restart sets exitNow, which ends the ping
@@ -179,9 +184,10 @@ namespace Valdaro.Utils
                             }
                     break;
                 case 1: // Shutdown requested
-                    // Cancelling makes the callback return early on e.Cancelled, so the abandoned
-                    // event is never set.
+                    // Cancelling makes the callback return early on e.Cancelled, after it sets the
+                    // event; waiting for that frees the client for the next request.
                     StoreClient.CancelAsync();
+                    autoResetEvent.WaitOne();
                     return false;
             }
             return true;
@@ -263,6 +269,7 @@ namespace Valdaro.Utils
                     break;
                 case 1: // Shutdown requested
                     StoreClient.CancelAsync();
+                    autoResetEvent.WaitOne();
                     return false;
             }
             return true;
@@ -299,8 +306,8 @@ namespace Valdaro.Utils
         }
 
         /// <summary>
-        /// Runs on a callback thread; it ignores cancelled calls and calls not started with an
-        /// AutoResetDataEvent.
+        /// Runs on a callback thread; it ignores calls not started with an AutoResetDataEvent, and
+        /// only signals cancelled ones.
         /// </summary>
         void StoreClient_DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
@@ -318,6 +325,8 @@ namespace Valdaro.Utils
 
             if (e.Cancelled)
             {
+                // The waiting thread only learns that the client is free again.
+                ev.Set();
                 return;
             }
 
