@@ -230,15 +230,17 @@ namespace Valdaro
 
 			if ((targetPlaylist != null) && ((e.AllowedEffects & DragDropEffects.Copy) == DragDropEffects.Copy))
 			{
+				bool locked = false;
 				try
 				{
-					// If the lock is refused the method returns from inside the try, so the
-					// finally below still calls UnlockDatabase without a held lock.
+					// If the lock is refused the method returns from inside the try, and the
+					// finally below unlocks only a lock that was taken.
 					if (!Catalog.LockDatabase())
 					{
 						ApplicationErrorHandler.ShowError(ObjectFactory.AppResources.GetString("Application_Busy"));
 						return;
 					}
+					locked = true;
 					e.Effects = DragDropEffects.Copy;
 					if (e.Data.GetDataPresent("Valdaro.InternalDrag"))
 					{
@@ -323,7 +325,8 @@ namespace Valdaro
 				}
 				finally
 				{
-					Catalog.UnlockDatabase();
+					if (locked)
+						Catalog.UnlockDatabase();
 				}
 			}
 		}
@@ -468,20 +471,23 @@ namespace Valdaro
 				try
 				{
 					ICuelist newCuelist;
+					bool locked = false;
 					try
 					{
-						// A refused lock returns from inside the inner try, so UnlockDatabase
-						// still runs for a lock that was not taken.
+						// A refused lock returns from inside the inner try, and UnlockDatabase
+						// runs only for a lock that was taken.
 						if (!target.Catalog.LockDatabase())
 						{
 							ApplicationErrorHandler.ShowError(ObjectFactory.AppResources.GetString("Application_Busy"));
 							return;
 						}
+						locked = true;
 						newCuelist = cl.SaveCopy(MakePlaylistCopyName(cl.Name));
 					}
 					finally
 					{
-						target.Catalog.UnlockDatabase();
+						if (locked)
+							target.Catalog.UnlockDatabase();
 					}
 					// Editing starts right away so the user can rename the copy, which otherwise
 					// carries the trimmed base name.
@@ -584,16 +590,19 @@ namespace Valdaro
 				// net change can be worked out and raised once.
 				object[] oldSelection = new object[this.SelectedItems.Count];
 				this.SelectedItems.CopyTo(oldSelection, 0);
+				bool locked = false;
 				try
 				{
 					SuppressSelectionChanged = true;
 					// If the lock is refused the return happens inside the try; the finally below
-					// clears suppression and unlocks, and no selection event is raised.
+					// clears suppression, unlocks only a lock that was taken, and no selection
+					// event is raised.
 					if (!Catalog.LockDatabase())
 					{
 						ApplicationErrorHandler.ShowError(ObjectFactory.AppResources.GetString("Application_Busy"));
 						return;
 					}
+					locked = true;
 					// Playlists are deleted in order; a failure stops the loop, and those deleted
 					// before it stay deleted.
 					foreach (Cuelist cuelist in cuelists)
@@ -606,7 +615,8 @@ namespace Valdaro
 				finally
 				{
 					SuppressSelectionChanged = false;
-					Catalog.UnlockDatabase();
+					if (locked)
+						Catalog.UnlockDatabase();
 				}
 				// Work out what changed.
 				object[] newSelection = new Object[this.SelectedItems.Count];

@@ -327,6 +327,7 @@ namespace Valdaro
                         if (cuelist == null)
                                 return;
 
+                        bool locked = false;
                         try
                         {
                                 if (!cuelist.LockDatabase())
@@ -334,6 +335,7 @@ namespace Valdaro
                                         ApplicationErrorHandler.ShowError(ObjectFactory.AppResources.GetString("Application_Busy"));
                                         return;
                                 }
+                                locked = true;
 
                                 // If this was a non-reference paste, then we're doing it based on the target parameter in the arguments.
                                 ICue target_cue = e.Parameter as ICue;
@@ -421,7 +423,8 @@ namespace Valdaro
                         }
                         finally
                         {
-                                cuelist.UnlockDatabase();
+                                if (locked)
+                                        cuelist.UnlockDatabase();
                         }
                 }
 
@@ -485,6 +488,7 @@ namespace Valdaro
                                 if (cuelist == null)
                                         return;
 
+                                bool locked = false;
                                 try
                                 {
                                         if (!cuelist.LockDatabase())
@@ -492,6 +496,7 @@ namespace Valdaro
                                                 ApplicationErrorHandler.ShowError(ObjectFactory.AppResources.GetString("Application_Busy"));
                                                 return;
                                         }
+                                        locked = true;
 
                                         foreach (ICue c in cl)
                                                 c.Delete();
@@ -502,7 +507,8 @@ namespace Valdaro
                                 }
                                 finally
                                 {
-                                        cuelist.UnlockDatabase();
+                                        if (locked)
+                                                cuelist.UnlockDatabase();
                                 }
                         }
                 }
@@ -551,6 +557,7 @@ namespace Valdaro
                                 // Process the dialog
                                 if (res.HasValue && res.Value)
                                 {
+                                        bool locked = false;
                                         try
                                         {
                                                 if (!cuelist.Cuelist.LockDatabase())
@@ -558,6 +565,7 @@ namespace Valdaro
                                                         ApplicationErrorHandler.ShowError(ObjectFactory.AppResources.GetString("Application_Busy"));
                                                         return;
                                                 }
+                                                locked = true;
 
                                                 foreach (string fileName in dlg.FileNames)
                                                 {
@@ -579,7 +587,8 @@ namespace Valdaro
                                         }
                                         finally
                                         {
-                                                cuelist.Cuelist.UnlockDatabase();
+                                                if (locked)
+                                                        cuelist.Cuelist.UnlockDatabase();
                                         }
                                 }
                         }

@@ -803,16 +803,18 @@ namespace Valdaro
                         return;
             }
 
+			bool locked = false;
 			try
 			{
 				// The catalog database lock guards edits against concurrent work such as imports.
 				// If it cannot be taken, the drop is refused with a busy message. UnlockDatabase
-				// runs in finally on every path, including that early return.
+				// runs in finally only when the lock was taken, so not after that early return.
 				if (!thisCatalog.LockDatabase())
 				{
 					ApplicationErrorHandler.ShowError (ObjectFactory.AppResources.GetString("Application_Busy"));
 					return;
 				}
+				locked = true;
 
 				e.Effects = e.AllowedEffects;
 				foreach (Valdaro.CuesNew.ICue cue in e.DataItem)
@@ -836,7 +838,8 @@ namespace Valdaro
 			}
 			finally
 			{
-				thisCatalog.UnlockDatabase();
+				if (locked)
+					thisCatalog.UnlockDatabase();
 			}
         }
 
@@ -848,6 +851,7 @@ namespace Valdaro
             if (cuelist == null)
                 return;
 
+			bool locked = false;
 			try
 			{
 				if (!thisCatalog.LockDatabase())
@@ -855,6 +859,7 @@ namespace Valdaro
 					ApplicationErrorHandler.ShowError(ObjectFactory.AppResources.GetString("Application_Busy"));
 					return;
 				}
+				locked = true;
 
 				if (e.DataObject.GetDataPresent(DataFormats.FileDrop, true))
 				{
@@ -931,7 +936,8 @@ namespace Valdaro
 			}
 			finally
 			{
-				thisCatalog.UnlockDatabase();
+				if (locked)
+					thisCatalog.UnlockDatabase();
 			}
         }
 
