@@ -296,8 +296,9 @@ namespace Valdaro
 					else if ((e.Data.GetDataPresent("UniformResourceLocator", true)) || (e.Data.GetDataPresent(DataFormats.Text, true)))
 					{
 						// The text is always read from the Text format even when only the link
-						// format was offered; the result is trimmed before validation.
-						String textTarget = (e.Data.GetData(DataFormats.Text) as string).Trim();
+						// format was offered, and is then empty and refused as a bad link; the
+						// result is trimmed before validation.
+						String textTarget = (e.Data.GetData(DataFormats.Text) as string ?? "").Trim();
 						if ((textTarget.Length > 0) && Valdaro.Utils.RegexTester.IsValidURI(textTarget))
 						{
 							try
@@ -337,6 +338,8 @@ namespace Valdaro
 		/// </summary>
 		private bool IsMouseOver(Visual target)
 		{
+			// A target without a container is never under the mouse.
+			if (target == null) return false;
 			// Find the target's bounds
 			Rect bounds = VisualTreeHelper.GetDescendantBounds(target);
 			Point mousePoint = WPF.JoshSmith.Controls.Utilities.MouseUtilities.GetMousePosition(target);

@@ -904,8 +904,8 @@ namespace Valdaro
 				else if (e.DataObject.GetDataPresent("UniformResourceLocator", true) || e.DataObject.GetDataPresent(DataFormats.Text, true))
 				{
 					// Both URL and text drops are read through the Text format. A URL-only data
-					// object without a Text form leaves the value null here.
-					string uri = (e.DataObject.GetData (DataFormats.Text) as string).Trim ();
+					// object without a Text form leaves the value empty here, refused as a bad link.
+					string uri = (e.DataObject.GetData (DataFormats.Text) as string ?? "").Trim ();
 					if (uri.Length > 0 && RegexTester.IsValidURI(uri))
 					{
 						try
