@@ -380,14 +380,14 @@ namespace Valdaro
                         this.WindowState = WindowState.Maximized;
                     else
                         this.WindowState = WindowState.Normal;
-                    // A saved position is clamped to the virtual screen, so a window saved on a
-                    // monitor that has since been removed still opens on a visible desktop. The
-                    // width and height are then cut so the window does not extend past the right
-                    // and bottom edges.
-                    this.Top = Math.Max(SystemParameters.VirtualScreenTop, rWindow.Top);
-                    this.Left = Math.Max(SystemParameters.VirtualScreenLeft, rWindow.Left);
-                    this.Width = Math.Min(SystemParameters.VirtualScreenWidth - this.Left, rWindow.Width);
-                    this.Height = Math.Min(SystemParameters.VirtualScreenHeight - this.Top, rWindow.Height);
+                    // A saved position is clamped to the virtual screen on all sides, so a window
+                    // saved on a monitor that has since been removed still opens on a visible
+                    // desktop. The width and height are then cut so the window does not extend
+                    // past the right and bottom edges.
+                    this.Top = Math.Max(SystemParameters.VirtualScreenTop, Math.Min(rWindow.Top, SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight - rWindow.Height));
+                    this.Left = Math.Max(SystemParameters.VirtualScreenLeft, Math.Min(rWindow.Left, SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth - rWindow.Width));
+                    this.Width = Math.Min(SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth - this.Left, rWindow.Width);
+                    this.Height = Math.Min(SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight - this.Top, rWindow.Height);
                     this.WindowStartupLocation = WindowStartupLocation.Manual;
                 }
                 catch (Exception ex)
