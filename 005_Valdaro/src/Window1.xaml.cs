@@ -695,8 +695,8 @@ namespace Valdaro
                 {
                     // The overlay is shown before the worker starts and hidden only in
                     // CueCatalog_connect. Each request starts its own worker, so rapid selection
-                    // changes can have several populates in flight, and the last one to finish
-                    // wins.
+                    // changes can have several populates in flight, and only the one for the
+                    // playlist still selected is applied.
                     this.CueListLoading.Opacity = 0.3;
                     this.CueListLoading.Visibility = Visibility.Visible;
 
@@ -715,10 +715,10 @@ namespace Valdaro
 
         void CueCatalog_connect(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The playlist is applied only if population finished without error and the result is
-            // the concrete Cuelist type. In every case the loading overlay is hidden below,
-            // including on error, so the list never stays covered.
-            if (!e.Cancelled && e.Error == null && e.Result is Valdaro.CuesNew.Cuelist)
+            // The playlist is applied only if population finished without error, the result is
+            // the concrete Cuelist type and it is still the selected playlist. In every case the
+            // loading overlay is hidden below, including on error, so the list never stays covered.
+            if (!e.Cancelled && e.Error == null && e.Result is Valdaro.CuesNew.Cuelist && e.Result == this.CueCatalog.SelectedItem)
             {
                 Valdaro.CuesNew.Cuelist pl = e.Result as Valdaro.CuesNew.Cuelist;
                 if (pl.IsIncomplete)
