@@ -562,6 +562,10 @@ namespace Valdaro
                 // which would call Validate again and recurse.
                 PerformValidation = false;
 
+                // The dialog-level error of an earlier pass or handler is dropped as well, so it
+                // does not stay shown once the input is valid.
+                this.InternalErrorValue = null;
+
                 // Ensure no item has a set error when we first apply Validate to them
                 foreach (var desc in descriptors)
                 {
