@@ -81,8 +81,9 @@ namespace Valdaro
 
         private void DisplayFrame_NavigationFailed(object sender, NavigationFailedEventArgs e)
         {
-            // Only the first failure shows the failed page, so a failure while loading that page
-            // cannot loop.
+            // Every failure is handled here, so it is not rethrown. Only the first failure shows
+            // the failed page, so a failure while loading that page cannot loop.
+            e.Handled = true;
             if (failfirst)
             {
                 failfirst = false;
