@@ -74,11 +74,12 @@ namespace Valdaro
                 // cue.
                 DataContext = null; // necessary to prevent ShowCue from showing again in this window
 
-                // The cue is re-shown in the cuelist only when it is still showing and still
-                // flagged for a separate window. When the flag was cleared first, the
-                // property-change handler closed this window and nothing is re-shown here.
-                if (thisCue.NowShowing && thisCue.ShowInSeparateWindow)
-                    thisCue.Cuelist.ShowCue(null, true, CueMoveDirection.Advance);
+                // The cue is re-shown in the cuelist only when it is still showing and no longer
+                // flagged for a separate window, that is when the flag was cleared and the
+                // property-change handler closed this window. When the user closed it, nothing is
+                // re-shown here.
+                if (thisCue.NowShowing && !thisCue.ShowInSeparateWindow)
+                    thisCue.Cuelist.ShowCue(thisCue, true, CueMoveDirection.Advance);
             }
 
             base.OnClosed(e);
