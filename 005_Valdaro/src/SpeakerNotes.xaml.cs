@@ -97,12 +97,13 @@ namespace Valdaro
         }
 
         /// <summary>
-        /// Any press on the header bar asks the host to move the panel, and the press is marked
+        /// A left press on the header bar asks the host to move the panel, and any press is marked
         /// handled.
         /// </summary>
         private void Grid_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            OnMoveRequested(new EventArgs());
+            if (e.ChangedButton == System.Windows.Input.MouseButton.Left)
+                OnMoveRequested(new EventArgs());
             e.Handled = true;
         }
 

@@ -79,7 +79,9 @@ namespace Valdaro
 
         private void Grid_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            OnMoveRequested(new EventArgs());
+            // The host drags the window, which it can only do while the left button is down.
+            if (e.ChangedButton == System.Windows.Input.MouseButton.Left)
+                OnMoveRequested(new EventArgs());
             e.Handled = true;
         }
         
