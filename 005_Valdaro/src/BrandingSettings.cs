@@ -45,6 +45,7 @@ namespace Valdaro
             set
             {
                 _Location = value;
+                OnPropertyChanged("Location");
                 OnPropertyChanged("BorderThickness");
             }
         }
@@ -53,9 +54,13 @@ namespace Valdaro
         public System.Windows.Media.Color Color
         {
             get { return _Color; }
-            // No change notice is raised here, so a bound BorderBrush keeps the old colour until
-            // IsEnabled changes.
-            set { _Color = value; }
+            // BorderBrush is computed from the colour, so its binding is refreshed here too.
+            set
+            {
+                _Color = value;
+                OnPropertyChanged("Color");
+                OnPropertyChanged("BorderBrush");
+            }
         }
 
         public Thickness BorderThickness
