@@ -145,6 +145,9 @@ namespace Valdaro
 
         void cue_CueDeletingEvent(object sender, EventArgs e)
         {
+            // A deleted cue has lost its separate-window flag already; clearing DataContext keeps
+            // OnClosed from showing it again.
+            DataContext = null;
             Close();
         }
 
