@@ -380,14 +380,14 @@ namespace Valdaro
                         this.WindowState = WindowState.Maximized;
                     else
                         this.WindowState = WindowState.Normal;
-                    // A saved position is clamped to the virtual screen, so a window saved on a
-                    // monitor that has since been removed still opens on a visible desktop. The
-                    // width and height are then cut so the window does not extend past the right
-                    // and bottom edges.
-                    this.Top = Math.Max(SystemParameters.VirtualScreenTop, rWindow.Top);
-                    this.Left = Math.Max(SystemParameters.VirtualScreenLeft, rWindow.Left);
-                    this.Width = Math.Min(SystemParameters.VirtualScreenWidth - this.Left, rWindow.Width);
-                    this.Height = Math.Min(SystemParameters.VirtualScreenHeight - this.Top, rWindow.Height);
+                    // A saved position is clamped to the virtual screen on all sides, so a window
+                    // saved on a monitor that has since been removed still opens on a visible
+                    // desktop. The width and height are then cut so the window does not extend
+                    // past the right and bottom edges.
+                    this.Top = Math.Max(SystemParameters.VirtualScreenTop, Math.Min(rWindow.Top, SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight - rWindow.Height));
+                    this.Left = Math.Max(SystemParameters.VirtualScreenLeft, Math.Min(rWindow.Left, SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth - rWindow.Width));
+                    this.Width = Math.Min(SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth - this.Left, rWindow.Width);
+                    this.Height = Math.Min(SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight - this.Top, rWindow.Height);
                     this.WindowStartupLocation = WindowStartupLocation.Manual;
                 }
                 catch (Exception ex)
@@ -695,8 +695,8 @@ namespace Valdaro
                 {
                     // The overlay is shown before the worker starts and hidden only in
                     // CueCatalog_connect. Each request starts its own worker, so rapid selection
-                    // changes can have several populates in flight, and the last one to finish
-                    // wins.
+                    // changes can have several populates in flight, and only the one for the
+                    // playlist still selected is applied.
                     this.CueListLoading.Opacity = 0.3;
                     this.CueListLoading.Visibility = Visibility.Visible;
 
@@ -715,10 +715,10 @@ namespace Valdaro
 
         void CueCatalog_connect(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The playlist is applied only if population finished without error and the result is
-            // the concrete Cuelist type. In every case the loading overlay is hidden below,
-            // including on error, so the list never stays covered.
-            if (!e.Cancelled && e.Error == null && e.Result is Valdaro.CuesNew.Cuelist)
+            // The playlist is applied only if population finished without error, the result is
+            // the concrete Cuelist type and it is still the selected playlist. In every case the
+            // loading overlay is hidden below, including on error, so the list never stays covered.
+            if (!e.Cancelled && e.Error == null && e.Result is Valdaro.CuesNew.Cuelist && e.Result == this.CueCatalog.SelectedItem)
             {
                 Valdaro.CuesNew.Cuelist pl = e.Result as Valdaro.CuesNew.Cuelist;
                 if (pl.IsIncomplete)
@@ -803,16 +803,18 @@ namespace Valdaro
                         return;
             }
 
+			bool locked = false;
 			try
 			{
 				// The catalog database lock guards edits against concurrent work such as imports.
 				// If it cannot be taken, the drop is refused with a busy message. UnlockDatabase
-				// runs in finally on every path, including that early return.
+				// runs in finally only when the lock was taken, so not after that early return.
 				if (!thisCatalog.LockDatabase())
 				{
 					ApplicationErrorHandler.ShowError (ObjectFactory.AppResources.GetString("Application_Busy"));
 					return;
 				}
+				locked = true;
 
 				e.Effects = e.AllowedEffects;
 				foreach (Valdaro.CuesNew.ICue cue in e.DataItem)
@@ -836,7 +838,8 @@ namespace Valdaro
 			}
 			finally
 			{
-				thisCatalog.UnlockDatabase();
+				if (locked)
+					thisCatalog.UnlockDatabase();
 			}
         }
 
@@ -848,6 +851,7 @@ namespace Valdaro
             if (cuelist == null)
                 return;
 
+			bool locked = false;
 			try
 			{
 				if (!thisCatalog.LockDatabase())
@@ -855,6 +859,7 @@ namespace Valdaro
 					ApplicationErrorHandler.ShowError(ObjectFactory.AppResources.GetString("Application_Busy"));
 					return;
 				}
+				locked = true;
 
 				if (e.DataObject.GetDataPresent(DataFormats.FileDrop, true))
 				{
@@ -899,8 +904,8 @@ namespace Valdaro
 				else if (e.DataObject.GetDataPresent("UniformResourceLocator", true) || e.DataObject.GetDataPresent(DataFormats.Text, true))
 				{
 					// Both URL and text drops are read through the Text format. A URL-only data
-					// object without a Text form leaves the value null here.
-					string uri = (e.DataObject.GetData (DataFormats.Text) as string).Trim ();
+					// object without a Text form leaves the value empty here, refused as a bad link.
+					string uri = (e.DataObject.GetData (DataFormats.Text) as string ?? "").Trim ();
 					if (uri.Length > 0 && RegexTester.IsValidURI(uri))
 					{
 						try
@@ -931,7 +936,8 @@ namespace Valdaro
 			}
 			finally
 			{
-				thisCatalog.UnlockDatabase();
+				if (locked)
+					thisCatalog.UnlockDatabase();
 			}
         }
 
