@@ -19,6 +19,8 @@ namespace Valdaro.Configuration
     /// </summary>
     public class ResourceManager : CustomTypeDescriptor, IResourceManager
     {
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         private static PropertyDescriptorCollection _propDesc;
         static object lockObject = new object();
@@ -148,11 +150,14 @@ namespace Valdaro.Configuration
                             {
                                 // Converts a GDI bitmap to a WPF BitmapSource so that binding gets
                                 // an ImageSource.
+                                // The copy is made from a GDI handle, which is then deleted.
+                                IntPtr hBitmap = (value as Bitmap).GetHbitmap();
                                 BitmapSource src = Imaging.CreateBitmapSourceFromHBitmap(
-                                    (value as Bitmap).GetHbitmap(),
+                                    hBitmap,
                                     IntPtr.Zero,
                                     System.Windows.Int32Rect.Empty,
                                     BitmapSizeOptions.FromEmptyOptions());
+                                DeleteObject(hBitmap);
                                 value = src;
                             }
                             else if (p.PropertyType.IsAssignableFrom(typeof(Icon)) &&
@@ -312,9 +317,9 @@ namespace Valdaro.Configuration
 						StringBuilder result = new StringBuilder();
 						
 						result.Append(GetString("Dialogs_AllSupportedFiles"));
-						// The first entry labelled "all supported files" uses *.*, which matches
-						// every file and not only the supported types.
-						result.Append("|*.*");
+						// The first entry labelled "all supported files" takes the patterns of every
+						// supported type.
+						result.Append("|").Append(string.Join(";", GetFileTypes().Values));
 						// Produces "label|patterns" pairs separated by '|', the format file dialog
 						// filters use.
 						foreach(string key in GetFileTypes().Keys) {

@@ -31,7 +31,7 @@ namespace Valdaro.Controls
 
 
         public static readonly DependencyProperty DisplayMouseOverProperty =
-            DependencyProperty.Register("DisplayMouseOver", typeof(bool), typeof(MouseContentSwitcher),
+            DependencyProperty.RegisterAttached("DisplayMouseOver", typeof(bool), typeof(MouseContentSwitcher),
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender));
 
         public static bool GetDisplayMouseOver(UIElement element)

@@ -479,12 +479,15 @@ namespace Valdaro.CuesNew
 				{
 					try
 					{
-						System.IO.Stream imageStreamSource = new System.IO.FileStream(ThumbPath.Trim(), System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
-						// OnLoad reads the whole image now, which is why the stream can be closed
-						// on the next line.
-						BitmapDecoder decoder = System.Windows.Media.Imaging.BitmapDecoder.Create(imageStreamSource, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
-						imageStreamSource.Close();
-						_thumbnail = decoder.Frames[0];
+						// The stream is also closed when the decoder throws.
+						using (System.IO.Stream imageStreamSource = new System.IO.FileStream(ThumbPath.Trim(), System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
+						{
+							// OnLoad reads the whole image now, which is why the stream can be closed
+							// on the next line.
+							BitmapDecoder decoder = System.Windows.Media.Imaging.BitmapDecoder.Create(imageStreamSource, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
+							imageStreamSource.Close();
+							_thumbnail = decoder.Frames[0];
+						}
 					}
 					catch(Exception)
 					{

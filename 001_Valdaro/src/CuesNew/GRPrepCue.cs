@@ -35,6 +35,8 @@ namespace Valdaro.CuesNew
 			(VideoPrepOutput as IVideoPrepOutput).CloseCue(true);
 			// Closing the output decides whether edits persist; local overrides are not cleared.
 			_isModified = false;
+			// The edit ends here, so the original cue no longer forwards its changes to this copy.
+			baseCue.PropertyChanged -= new PropertyChangedEventHandler(baseCue_PropertyChanged);
 		}
 
 		public void CancelChanges()
@@ -45,6 +47,7 @@ namespace Valdaro.CuesNew
 			_Loop = null;
 			_thumbPath = null;
 			_isModified = false;
+			baseCue.PropertyChanged -= new PropertyChangedEventHandler(baseCue_PropertyChanged);
 		}
 
 		private GRCue baseCue;

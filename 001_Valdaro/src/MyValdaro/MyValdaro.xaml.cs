@@ -490,6 +490,12 @@ namespace Valdaro.MyValdaro {
                 gf.DownloadInProgress = false;
 
                 if (cancelled || downloadError != null) {
+                    // A download that failed is reported as its failure, not as a cancel.
+                    if (!cancelled) {
+                        File.Delete(fileName);
+                        throw new MyValdaroConnectionException(downloadError);
+                    }
+
                     // Let the caller know that the process was cancelled
                     progress.Cancelled = true;
 

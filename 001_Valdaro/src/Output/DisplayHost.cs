@@ -26,6 +26,9 @@ namespace Valdaro.Output
         [System.Runtime.InteropServices.DllImport("user32.dll")]
         public static extern bool MoveWindow(IntPtr hWnd, int x, int y, uint width, uint height, bool repaint);
 
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        public static extern bool DestroyWindow(IntPtr hWnd);
+
         string _windowName;
         IntPtr _windowHandle;
 
@@ -67,6 +70,7 @@ namespace Valdaro.Output
 
         protected override void DestroyWindowCore(HandleRef hwnd)
         {
+            DestroyWindow(hwnd.Handle);
         }
     }
 }

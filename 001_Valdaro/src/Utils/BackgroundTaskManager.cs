@@ -29,6 +29,11 @@ namespace Valdaro.Utils
             {
                 if (theReporter != value)
                 {
+                    // The old reporter no longer cancels tasks.
+                    if (theReporter != null)
+                    {
+                        theReporter.Cancel -= new CancelEventHandler(theReporter_Cancel);
+                    }
                     theReporter = value;
                     if (theReporter != null)
                     {

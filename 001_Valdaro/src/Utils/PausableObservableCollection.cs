@@ -43,11 +43,11 @@ namespace Valdaro.Utils
             }
             set
             {
-                // Any assignment flushes pending changes, true included. Example: pause, add three
-                // items, remove one, then unpause; listeners get a single Reset and none of the
-                // four changes.
+                // Unpausing flushes pending changes. Example: pause, add three items, remove one,
+                // then unpause; listeners get a single Reset and none of the four changes.
                 _paused = value;
-                CheckCollectionChanged();
+                if (!_paused)
+                    CheckCollectionChanged();
             }
         }
 

@@ -16,16 +16,18 @@ namespace Valdaro.Utils
 
         public static string String(int length)
         {
-            var chars = new RNGCryptoServiceProvider();
-            var sb = new StringBuilder();
-            for ( int i = 0; i < length; i ++ )
+            using (var chars = new RNGCryptoServiceProvider())
             {
-                byte[] data = new byte[1];
-                chars.GetBytes(data);
-                int index = StringChars.Length * Convert.ToInt32(data[0]) / 256;
-                sb.Append(StringChars[index]);
+                var sb = new StringBuilder();
+                for ( int i = 0; i < length; i ++ )
+                {
+                    byte[] data = new byte[1];
+                    chars.GetBytes(data);
+                    int index = StringChars.Length * Convert.ToInt32(data[0]) / 256;
+                    sb.Append(StringChars[index]);
+                }
+                return sb.ToString();
             }
-            return sb.ToString();
         }
     }
 }

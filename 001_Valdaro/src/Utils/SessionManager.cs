@@ -173,6 +173,7 @@ namespace Valdaro.Utils
                                 _trace.TraceInfo("SessionManager: StartSession: Received package");
                                 Package = r.Data;
                                 PackageErrorCode = null;
+                                PackageErrorMessage = null;
                                 OnPackageChanged();
                                 // Only a response carrying a package records the session; an empty
                                 // OK leaves IsSessionActive unchanged.
@@ -260,6 +261,7 @@ namespace Valdaro.Utils
                                 _trace.TraceInfo("SessionManager: PingAsync: Received package");
                                 Package = r.Data;
                                 PackageErrorCode = null;
+                                PackageErrorMessage = null;
                                 OnPackageChanged();
                             }
                             else
@@ -389,9 +391,11 @@ namespace Valdaro.Utils
 
         private void OnPackageChanged()
         {
-            if (PackageChangedEvent != null)
+            // Read once, as the last listener may leave from another thread.
+            EventHandler handler = PackageChangedEvent;
+            if (handler != null)
             {
-                PackageChangedEvent(this, new EventArgs());
+                handler(this, new EventArgs());
             }
         }
 

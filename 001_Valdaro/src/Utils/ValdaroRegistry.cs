@@ -30,10 +30,11 @@ namespace Valdaro.Utils
             {
                 // CreateSubKey opens the Valdaro key if it already exists and creates it
                 // otherwise, so the first run and later runs take the same path.
-                fpRegistry = Registry.CurrentUser.OpenSubKey("Software", writable: true).CreateSubKey("Valdaro");
+                using (RegistryKey software = Registry.CurrentUser.OpenSubKey("Software", writable: true))
+                    fpRegistry = software.CreateSubKey("Valdaro");
                 // The UI key hangs off the Valdaro key created just above. If that line throws,
                 // this one is skipped too, and both fields end up null together.
-                fpUIRegistry = Registry.CurrentUser.OpenSubKey("Software").OpenSubKey("Valdaro", writable: true).CreateSubKey("UI");
+                fpUIRegistry = fpRegistry.CreateSubKey("UI");
             }
             catch (Exception)
             {
@@ -50,7 +51,8 @@ namespace Valdaro.Utils
                 // The writable open needs rights that ordinary users often lack on HKLM. Opening a
                 // missing key returns null without throwing, so on a machine with no Valdaro key
                 // the field stays null and no fallback is tried.
-                fpMachineRegistry = Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Valdaro", writable: true);
+                using (RegistryKey software = Registry.LocalMachine.OpenSubKey("Software"))
+                    fpMachineRegistry = software.OpenSubKey("Valdaro", writable: true);
             }
             catch (Exception)
             {
@@ -60,7 +62,8 @@ namespace Valdaro.Utils
                 {
                     // Read-only fallback. Machine values can still be read here, but SetValue on
                     // this key will throw, so the Machine setters fail when this path was taken.
-                    fpMachineRegistry = Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Valdaro");
+                    using (RegistryKey software = Registry.LocalMachine.OpenSubKey("Software"))
+                        fpMachineRegistry = software.OpenSubKey("Valdaro");
                 }
                 catch (Exception)
                 {
@@ -497,7 +500,7 @@ namespace Valdaro.Utils
                     return Rect.Empty;
                 }
             }
-            set { SetUIRegistryValue("WindowSize", value.ToString()); }
+            set { SetUIRegistryValue("WindowSize", value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
         }
 
         internal static bool Maximized

@@ -565,7 +565,8 @@ namespace Valdaro.Utils
                 {
                     try
                     {
-                        return getHighestVersion(NetFrameworkInstallationPath);
+                        using (Microsoft.Win32.RegistryKey baseKey = NetFrameworkInstallationPath)
+                            return getHighestVersion(baseKey);
                     }
                     catch (System.Security.SecurityException)
                     {
@@ -579,12 +580,13 @@ namespace Valdaro.Utils
                 string highVersion = "";
                 foreach (string subKeyName in baseKey.GetSubKeyNames())
                 {
-                    Microsoft.Win32.RegistryKey subKey;
-                    subKey = baseKey.OpenSubKey(subKeyName);
-                    string version = (string)subKey.GetValue("Version", "");
-                    int sp = (int)subKey.GetValue("SP", 0);
-                    if (!string.IsNullOrEmpty(version) && version.CompareTo(highVersion) > 0)
-                        highVersion = string.Format("{0}{1}", version, (sp > 0 ? " SP" + sp : ""));
+                    using (Microsoft.Win32.RegistryKey subKey = baseKey.OpenSubKey(subKeyName))
+                    {
+                        string version = (string)subKey.GetValue("Version", "");
+                        int sp = (int)subKey.GetValue("SP", 0);
+                        if (!string.IsNullOrEmpty(version) && version.CompareTo(highVersion) > 0)
+                            highVersion = string.Format("{0}{1}", version, (sp > 0 ? " SP" + sp : ""));
+                    }
                 }
                 return highVersion;
             }

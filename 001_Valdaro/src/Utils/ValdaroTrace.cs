@@ -68,18 +68,22 @@ namespace Valdaro.Utils
         {
             if (traceSource != null)
             {
-                // The tracing events of interest may be disabled, so we can
-                // determine whether or not anything will be traced if we set
-                // the switch's level.
-                SourceLevels sourceLevelSetting = traceSource.Switch.Level;
-                if (sourceLevelSetting != SourceLevels.Off)
+                // One thread at a time saves, raises and restores the shared switch level.
+                lock (traceSource)
                 {
-                    traceSource.Switch.Level = SourceLevels.ActivityTracing;
+                    // The tracing events of interest may be disabled, so we can
+                    // determine whether or not anything will be traced if we set
+                    // the switch's level.
+                    SourceLevels sourceLevelSetting = traceSource.Switch.Level;
+                    if (sourceLevelSetting != SourceLevels.Off)
+                    {
+                        traceSource.Switch.Level = SourceLevels.ActivityTracing;
 
-                    traceSource.TraceEvent(type, 0, message);
-                    traceSource.Flush();
+                        traceSource.TraceEvent(type, 0, message);
+                        traceSource.Flush();
 
-                    traceSource.Switch.Level = sourceLevelSetting;
+                        traceSource.Switch.Level = sourceLevelSetting;
+                    }
                 }
             }
         }

@@ -141,8 +141,8 @@ namespace Valdaro.Utils
             {
                 if (DownloadNeeded(fileName, size))
                 {
-                    WebClient client = new WebClient();
-                    client.DownloadFile(updateURL, fileName);
+                    using (WebClient client = new WebClient())
+                        client.DownloadFile(updateURL, fileName);
                 }
 
                 result.DownloadAvailable = true;
