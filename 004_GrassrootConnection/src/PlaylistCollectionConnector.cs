@@ -23,10 +23,13 @@ namespace GrassrootConnection
 
         private void ReleaseProxies()
         {
-            this.proxy.Dispose();
-            this.proxy = null;
-            this.mwProxy.Dispose();
-            this.mwProxy = null;
+            if (this.proxy != null)
+            {
+                this.proxy.Dispose();
+                this.proxy = null;
+                this.mwProxy.Dispose();
+                this.mwProxy = null;
+            }
         }
 
         /// <summary>
